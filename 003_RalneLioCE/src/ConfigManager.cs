@@ -1,0 +1,9 @@
+namespace RalneLio.CE
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class ConfigManager
+    {
+    }
+}

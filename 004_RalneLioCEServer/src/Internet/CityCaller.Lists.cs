@@ -1,0 +1,8 @@
+namespace RalneLio.CE.Server.Internet
+{
+    public partial class CityCaller
+    {
+
+
+    }
+}
