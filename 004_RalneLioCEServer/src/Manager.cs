@@ -1,7 +1,7 @@
 using RalneLio.CE.Server.Business;
 using RalneLio.CE.Server.Business.Pos;
-using RalneLio.CE.Server.Internet.CenterCaller;
-using RalneLio.CE.Server.Internet.NodeCaller.restaurant;
+using static RalneLio.CE.Server.Internet.CenterCaller;
+using static RalneLio.CE.Server.Internet.NodeCaller.restaurant;
 using RalneLio.CE.Server.Schedule;
 using System;
 using System.Linq;
@@ -109,7 +109,7 @@ namespace RalneLio.CE.Server
                     try
                     {
                         string connectionString = null;
-                        if (posType != Setting.Pos.PosType.NoPos)
+                        if (posType != Setting.Pos.PosType.None)
                         {
                             messager("正在检测POS的数据库设置...");
                             // Reads the connection string before the check so it can be saved with

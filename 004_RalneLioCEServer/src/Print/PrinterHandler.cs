@@ -18,7 +18,7 @@ namespace RalneLio.CE.Server.Print
 		{
 			this.Type = printType;
 			this.Printer = PrinterManager.Create(printType);
-			this.TargetEndPoint = WebManager.GetEndPoint(hostName, hostPort);
+			this.TargetEndPoint = RalneLio.CE.Network.SocketClient.GetEndPoint(hostName, hostPort);
 			this.HostName = hostName;
 			this.HostPort = hostPort;
 			// Error timeouts below 20 seconds are raised to 20000 ms, so a retry window always
@@ -177,7 +177,7 @@ namespace RalneLio.CE.Server.Print
 						':'
 					});
 					int i = int.Parse(s[1]);
-					this.TargetEndPoint = WebManager.GetEndPoint(s[0], i);
+					this.TargetEndPoint = RalneLio.CE.Network.SocketClient.GetEndPoint(s[0], i);
 					this.HostName = s[0];
 					this.HostPort = i;
 				}

@@ -27,7 +27,7 @@ namespace RalneLio.CE.Server.Internet.City
         {
             // A shop configured without a POS never starts the upload loop; StartFail receives a
             // null exception so listeners can tell this case from a real failure.
-            if (Setting.Pos.Type == Setting.Pos.PosType.NoPos)
+            if (Setting.Pos.Type == Setting.Pos.PosType.None)
             {
                 StartFail(null);
                 return false;

@@ -76,7 +76,7 @@ namespace RalneLio.CE.Server.Internet.Node
                         var args = value.Split(':');
                         if (args.Length != 2)
                             throw new CeException(RCode.Setting, "节点信息推送服务主机的格式错误");
-                        TragetHost = WebManager.GetEndPoint(args[0], int.Parse(args[1]));
+                        TragetHost = SocketClient.GetEndPoint(args[0], int.Parse(args[1]));
                     }
                 }
             }

@@ -1,6 +1,6 @@
 using RalneLio.CE.Database;
 using RalneLio.CE.Server.Business.Pos.KeMaiTTYS.ReportGather;
-using RalneLio.CE.Server.Business.Setting.Pos;
+using static RalneLio.CE.Server.Setting.Pos;
 using System;
 using System.Data.Common;
 using System.Data.SqlClient;
@@ -8,7 +8,7 @@ using System.Data.SqlClient;
 namespace RalneLio.CE.Server.Business.Pos.KeMaiTTYS
 {
     /// <summary>科脉-老天天饮食数据库的必要操作</summary>
-    public class Database : RalneLio.CE.Server.Business.Pos.IDatabase
+    public class Database : RalneLio.CE.Server.Business.IDatabase
     {
         public bool IsSupport(DbProviderType providerType)
         {

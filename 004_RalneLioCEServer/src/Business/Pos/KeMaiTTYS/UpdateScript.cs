@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace RalneLio.CE.Server.Business.Pos.KeMaiTTYS
 {
     /// <summary>老天天饮食收集信息时必须运行的数据库脚本</summary>
-    public class UpdateScript : RalneLio.CE.Server.Business.Pos.IUpdateScript
+    public class UpdateScript : RalneLio.CE.Server.Business.IUpdateScript
     {
         /// <summary>
         /// Versions are 0 (no tracking table) or 1; GetCurrentVersion reports only these two.

@@ -1,5 +1,5 @@
 using RalneLio.CE.Server.Business.Pos.RalneLioOld.ReportGather;
-using RalneLio.CE.Server.Business.Setting.Pos;
+using static RalneLio.CE.Server.Setting.Pos;
 using System;
 using System.Data.Common;
 using System.Data.SqlClient;
@@ -8,7 +8,7 @@ using RalneLio.CE.Database;
 namespace RalneLio.CE.Server.Business.Pos.RalneLioOld
 {
     /// <summary>旧版餐饮软件的数据库</summary>
-    public class Database : RalneLio.CE.Server.Business.Pos.IDatabase
+    public class Database : RalneLio.CE.Server.Business.IDatabase
     {
         public bool IsSupport(DbProviderType providerType)
         {

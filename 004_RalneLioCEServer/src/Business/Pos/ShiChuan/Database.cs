@@ -34,10 +34,10 @@ namespace RalneLio.CE.Server.Business.Pos.ShiChuan
 		}
 
 		/// <summary>数据库升级脚本</summary>
-		public RalneLioOld.IUpdateScript NewUpdateScript { get { return new UpdateScript(); } }
+		public IUpdateScript NewUpdateScript { get { return new UpdateScript(); } }
 
 
 		/// <summary>新建报表采集</summary>
-		public RalneLioOld.ReportGather.IReportGather NewReportGather { get { return new ReportGatherBLL(); } }
+		public IReportGather NewReportGather { get { return new ReportGatherBLL(); } }
 	}
 }
