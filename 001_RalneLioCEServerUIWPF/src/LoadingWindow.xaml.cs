@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalneLio.CE.Server.Internet;
 using RalneLio.CE.Server.Internet.Update;
-using RalneLio.CE.Server.Manager;
+using static RalneLio.CE.Server.Manager;
 
 namespace RalneLio.CE.Server.UI.WPF
 {
@@ -54,7 +54,7 @@ namespace RalneLio.CE.Server.UI.WPF
         {
             switch (state)
             {
-                case Init.State.Unload:
+                case Init.State.Start:
 
                     this.Invoke(() =>
                     {
@@ -62,7 +62,7 @@ namespace RalneLio.CE.Server.UI.WPF
                         this.Show();
                     });
                     break;
-                case Init.State.StartLicence:
+                case Init.State.NotConfig:
                     MessageOutput("程序尚未授权,正在检查联网状态(授权需要网络在线).....");
                     // Blocks the thread that raised the callback, polling every 2 seconds with no
                     // limit, because licensing needs the network to be online.
@@ -75,16 +75,16 @@ namespace RalneLio.CE.Server.UI.WPF
                     UpdateService.Get(this);
                     
                     break;
-                case Init.State.OpenLicence:
+                case Init.State.CoreUpdateStart:
                     MessageOutput("正在升级系统数据库.....");
                     break;
-                case Init.State.InBase:
+                case Init.State.ConnectStart:
                     MessageOutput("正在尝试连接餐饮数据库.....");
                     // A new connection attempt clears the grace period, so the 8-second wait
                     // starts again on the next failure.
                     this.AllowSetTime = null;
                     break;
-                case Init.State.InBaseUnload:
+                case Init.State.ConnectFail:
                     // The first failure starts an 8-second wait before re-authorization is
                     // offered. For example, a failure at 10:00:00 shows the button on the first
                     // failure after 10:00:08.
@@ -105,16 +105,16 @@ namespace RalneLio.CE.Server.UI.WPF
                     // caller raises this state again after each failed connection.
                     System.Threading.Thread.Sleep(2000);
                     break;
-                case Init.State.End:
+                case Init.State.UpdateStart:
                     MessageOutput("正在更新餐饮数据库.....");
                     break;
-                case Init.State.LoadData:
+                case Init.State.SettingStart:
                     MessageOutput("正在载入系统参数.....");
                     break;
-                case Init.State.Loaded:
+                case Init.State.Succeed:
                     this.Invoke(OpenMainWindow);
                     break;
-                case Init.State.Exception:
+                case Init.State.Fail:
                     this.Invoke(() =>
                     {
                         // Yes opens the authorize dialog, which restarts the program or shuts it

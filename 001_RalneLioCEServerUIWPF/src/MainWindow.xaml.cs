@@ -10,7 +10,7 @@ using RalneLio.CE.Server.Internet;
 using RalneLio.CE.Server.Internet.City;
 using RalneLio.CE.Server.Internet.Node;
 using RalneLio.CE.Server.Internet.Update;
-using RalneLio.CE.Server.Manager;
+using static RalneLio.CE.Server.Manager;
 using RalneLio.CE.Server.Print;
 
 namespace RalneLio.CE.Server.UI.WPF
@@ -21,6 +21,8 @@ namespace RalneLio.CE.Server.UI.WPF
 	public partial class MainWindow : Window, UpdateService.IGetMessager
 	{
 		ScrollViewer MessageScrollViewer;
+
+		NotifyIcon NotifyIcon;
 
 		bool TrueClose;
 
@@ -36,6 +38,15 @@ namespace RalneLio.CE.Server.UI.WPF
 		{
 			//初始化控件
 			this.MessageScrollViewer = WindowManager.FindChild<ScrollViewer>(this.MessageListBox);
+			this.NotifyIcon = new NotifyIcon
+			{
+				Icon = System.Drawing.SystemIcons.Application,
+				Text = this.Title,
+				ContextMenu = (System.Windows.Forms.ContextMenu)this.FindResource("NotifyIconContextMenu"),
+				Visible = true
+			};
+			this.NotifyIcon.MouseClick += (s, x) => this.OnNotifyIconMouseClick(s, new System.Windows.Input.MouseButtonEventArgs(
+				System.Windows.Input.Mouse.PrimaryDevice, 0, x.Button == MouseButtons.Left ? System.Windows.Input.MouseButton.Left : System.Windows.Input.MouseButton.Right));
 			this.IpLabel.Content = "本机：" + IpManager.LocalIP;
 			this.VersionLabel.Content = "版本：" + UpdateService.Version;
 
@@ -173,6 +184,13 @@ namespace RalneLio.CE.Server.UI.WPF
 			}
 		}
 
+		protected override void OnClosed(EventArgs e)
+		{
+			//退出时移除托盘图标
+			if (this.NotifyIcon != null) this.NotifyIcon.Dispose();
+			base.OnClosed(e);
+		}
+
 		/// <summary>
 		/// notifyIcon的按键点击事件
 		/// </summary>
@@ -204,6 +222,15 @@ namespace RalneLio.CE.Server.UI.WPF
 			Init.Exit();
 			//关闭应用程序释放资源
 			System.Windows.Application.Current.Shutdown();
+		}
+
+		/// <summary>
+		/// 退出登录：重置授权并重启，重启后进入首次授权
+		/// </summary>
+		private void LogoutButton_Click(object sender, RoutedEventArgs e)
+		{
+			Init.Reset();
+			WindowManager.Restart();
 		}
 
 		#endregion
