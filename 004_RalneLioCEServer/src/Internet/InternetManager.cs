@@ -83,9 +83,10 @@ namespace RalneLio.CE.Server.Internet
             {
                 try
                 {
-                    // Any ping exception, such as failed name resolution, counts as offline.
+                    // Pings the host of the configured update server; any ping exception, such as
+                    // failed name resolution, counts as offline.
                     using (var p = new Ping())
-                        return p.Send("update.restaurant-cloud.example").Status == IPStatus.Success;
+                        return p.Send(new Uri(UpdateCaller.Host).Host).Status == IPStatus.Success;
                 }
                 catch { return false; }
             }
