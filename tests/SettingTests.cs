@@ -58,22 +58,22 @@ namespace RalneLio.CE.Tests
         public void UpdateStoresOnlyWhatDiffersAndRaisesUpdatedEvent()
         {
             Setting.Manager.Load();
-            var printer = "127.0.0.1:" + new Random().Next(20000, 30000);
+            var summary = "简介 " + Guid.NewGuid();
             Dictionary<string, Dictionary<string, string>> raised = null;
             var done = new ManualResetEventSlim();
             Action<Dictionary<string, Dictionary<string, string>>> handler = x => { raised = x; done.Set(); };
             Setting.UpdatedEvent += handler;
             try
             {
-                Setting.Manager.Update(Group(string.Empty, "Printer", printer, "Id", Setting.Id.ToString(), "NoSuchKey", "x"));
+                Setting.Manager.Update(Group(string.Empty, "Summary", summary, "Id", Setting.Id.ToString(), "NoSuchKey", "x"));
                 Assert.True(done.Wait(5000));
             }
             finally { Setting.UpdatedEvent -= handler; }
 
-            Assert.Equal(new[] { "Printer" }, raised[string.Empty].Keys);
-            Assert.Equal(printer, Setting.Printer);
+            Assert.Equal(new[] { "Summary" }, raised[string.Empty].Keys);
+            Assert.Equal(summary, Setting.Summary);
             Setting.Manager.Load();
-            Assert.Equal(printer, Setting.Printer);
+            Assert.Equal(summary, Setting.Summary);
         }
 
         [Fact]

@@ -194,6 +194,30 @@ namespace RalneLio.CE.Server
 
                     //加载配置
                     Setting.Manager.Load();
+
+                    if (Setting.Pos.Type != Setting.Pos.PosType.None)
+                    {
+                        messager(State.ConnectStart, Setting.Pos.Connection, null);//连接POS数据库
+                        // Each failure is reported and tried again until connected, or until Stop or
+                        // Exit ends this start; then no Succeed follows.
+                        for (DbConnection connection = null; connection == null; )
+                        {
+                            try { connection = PosDB.NewConnected; }
+                            catch (Exception ce)
+                            {
+                                if (Sign != sign) return;
+                                ConnectFailed = true;
+                                messager(State.ConnectFail, null, ce);
+                                if (Sign != sign) return;
+                                continue;
+                            }
+                            connection.Dispose();
+                        }
+                        ConnectFailed = false;
+
+                        messager(State.UpdateStart, null, null);//执行POS数据库更新脚本
+                        using (var db = new PosDB()) Updater.Update(PosManager.Database.Current.NewUpdateScript, db);
+                    }
                     //能到这一步，表示核心数据正常了
                     try { messager(State.Succeed, null, null); }//成功启动,开始正常服务
                     catch { }

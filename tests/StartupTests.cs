@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using RalneLio.CE.Server;
+using RalneLio.CE.Server.Business.Pos;
+using RalneLio.CE.Server.Internet;
+using Xunit;
+using Init = RalneLio.CE.Server.Manager.Init;
+using PosType = RalneLio.CE.Server.Setting.Pos.PosType;
+using ProviderType = RalneLio.CE.Server.Setting.Pos.DbProviderType;
+
+namespace RalneLio.CE.Tests
+{
+    /// <summary>
+    /// Start-up, authorization, POS connection retry, settings and log out, through Manager.Init as
+    /// the loading and authorize windows call it, against the stand-ins.
+    /// </summary>
+    public class StartupTests : IDisposable
+    {
+        /// <summary>A SQL Server address where nothing listens.</summary>
+        const string NoServer = "127.0.0.1,1";
+        static readonly string LocalDb = FileManager.Path("Data\\ce.db3");
+
+        readonly BlockingCollection<KeyValuePair<Init.State, Exception>> states = new BlockingCollection<KeyValuePair<Init.State, Exception>>();
+
+        public StartupTests()
+        {
+            TestHosts.Ensure();
+            Init.Reset();
+        }
+
+        public void Dispose()
+        {
+            Init.Exit();
+            Init.Reset();
+        }
+
+        void Messager(Init.State state, object arg, Exception e)
+        {
+            states.Add(new KeyValuePair<Init.State, Exception>(state, e));
+            if (state == Init.State.ConnectFail) Thread.Sleep(200);
+        }
+
+        Init.State StartUntil(params Init.State[] ends)
+        {
+            Init.Start(Messager);
+            return TestHosts.Wait(states, s => ends.Contains(s.Key)).Key;
+        }
+
+        /// <summary>Logs in with the stand-in account and authorizes its admin restaurant as the authorize window does.</summary>
+        static Exception Authorize(PosType posType, ProviderType provider, System.Data.Common.DbConnection connection)
+        {
+            var login = CenterCaller.account.login("demo", "demo123");
+            Assert.False(login.IsFail, login.Message);
+            var restaurant = login.restaurants.First(r => r.role == 0);
+            NodeCaller.HttpHost = restaurant.host;
+
+            Exception result = null;
+            var ended = new ManualResetEventSlim();
+            Init.Authorize(posType, provider, connection, login, restaurant, m => { }, e => { result = e; ended.Set(); });
+            Assert.True(ended.Wait(30000));
+            return result;
+        }
+
+        [Fact]
+        public void FirstRunAuthorizationCreatesTheLocalDatabaseAndTheNextStartSucceeds()
+        {
+            Assert.Equal(Init.State.NotConfig, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
+
+            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
+            Assert.True(File.Exists(LocalDb));
+
+            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
+            Assert.Equal(1001, Setting.Id);
+            Assert.Equal("示例餐厅", Setting.Name);
+            Assert.Equal("示例路1号", Setting.Address);
+            Assert.Equal("0571-88880000", Setting.Phone);
+            Assert.Equal(TestHosts.StandIns.Node.Host, Setting.NodeHost);
+            Assert.Equal(TestHosts.StandIns.Push.Host, Setting.PushHost);
+            Assert.True(TestHosts.StandIns.Node.OnlineTokens.ContainsKey(Setting.OnlineToken));
+        }
+
+        [Fact]
+        public void LoginFailuresGiveTheirErrorText()
+        {
+            TestHosts.Ensure();
+            var wrong = CenterCaller.account.login("demo", "wrong");
+            Assert.True(wrong.IsFail);
+            Assert.Equal("账号或密码错误", wrong.Message);
+
+            // An account without any admin restaurant: the authorize window offers none.
+            var clerk = CenterCaller.account.login("clerk", "clerk123");
+            Assert.False(clerk.IsFail);
+            Assert.DoesNotContain(clerk.restaurants, r => r.role == 0);
+        }
+
+        [Fact]
+        public void AuthorizationWithAnUnreachableSqlServerPosFailsAndLeavesNoLocalDatabase()
+        {
+            var connection = PosManager.Database.ConnectionCreate(ProviderType.System_Data_SqlClient, NoServer, "pos", "sa", "secret");
+            Assert.Contains("User ID=sa", connection.ConnectionString);
+            Assert.Contains("Integrated Security=True", PosManager.Database.ConnectionCreate(ProviderType.System_Data_SqlClient, NoServer, "pos", "", null).ConnectionString);
+
+            var e = Authorize(PosType.Hotspot, ProviderType.System_Data_SqlClient, connection);
+
+            Assert.IsType<InvalidOperationException>(e);
+            Assert.False(File.Exists(LocalDb));
+        }
+
+        [Fact]
+        public void PosConnectionFailuresAreReportedUntilStopAndNoSucceedFollows()
+        {
+            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
+            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.Succeed, Init.State.Fail));
+            Init.Exit();
+            Assert.False(Init.Stop());
+            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
+            {
+                { "Pos", new Dictionary<string, string> { { "Type", "Hotspot" }, { "Provider", "System_Data_SqlClient" }, { "Connection", "Data Source=" + NoServer + ";Initial Catalog=pos;User ID=sa;Password=secret;Connect Timeout=2" } } }
+            });
+
+            Assert.Equal(Init.State.ConnectFail, StartUntil(Init.State.ConnectFail, Init.State.Succeed, Init.State.Fail));
+            Assert.NotNull(TestHosts.Wait(states, s => s.Key == Init.State.ConnectFail).Value);
+            Assert.True(Init.Stop());
+
+            Thread.Sleep(3000);
+            while (states.Count > 0) Assert.NotEqual(Init.State.Succeed, states.Take().Key);
+            // The start has ended, so the authorize window may start again.
+            Assert.Equal(Init.State.ConnectFail, StartUntil(Init.State.ConnectFail, Init.State.Succeed, Init.State.Fail));
+            Assert.True(Init.Stop());
+        }
+
+        [Fact]
+        public void PrinterSettingIsStoredAndThePrinterServiceFollowsIt()
+        {
+            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
+            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.Succeed, Init.State.Fail));
+            var printerStates = new BlockingCollection<Server.Print.PrinterState>();
+            Action<Server.Print.PrinterState> handler = printerStates.Add;
+            PrinterManager.StateChange += handler;
+            try
+            {
+                Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
+                {
+                    { string.Empty, new Dictionary<string, string> { { "Printer", TestHosts.StandIns.Printer.Host } } }
+                });
+                Setting.Manager.Load();
+                Assert.Equal(TestHosts.StandIns.Printer.Host, Setting.Printer);
+                TestHosts.Wait(printerStates, s => s == Server.Print.PrinterState.Normal);
+            }
+            finally { PrinterManager.StateChange -= handler; }
+        }
+
+        [Fact]
+        public void LogOutRemovesTheLocalDatabaseAndTheNextStartNeedsAuthorization()
+        {
+            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
+            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.Succeed, Init.State.Fail));
+
+            Init.Reset();
+
+            Assert.False(File.Exists(LocalDb));
+            Assert.Equal(Init.State.NotConfig, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
+        }
+    }
+}
