@@ -26,8 +26,8 @@ namespace RalneLio.CE.Server.Print
 			}
 			EscposPrinter p = PrinterManager.Standard;
 			StringBuilder content = new StringBuilder();
-			// The pickup or delivery time and the order time both print takeout.time.
-			content.Append(p.SetAlign()).Append(p.SetFontSize(1, 0)).AppendLine("#" + takeout.id + bill).Append(p.SetFontSize(1, 1)).AppendLine(Setting.Name).Append(p.SetAlign(true)).Append(p.SetFontSize(0, 0)).AppendLine(time + takeout.time.ToString("MM/dd HH:mm")).AppendLine("下单时间：" + takeout.time.ToString("MM/dd HH:mm")).AppendLine("服务员：" + takeout.checker).AppendLine("----------------------------------------").AppendLine("菜品名称                  数量      金额").AppendLine("----------------------------------------");
+			// The pickup or delivery time prints takeout.time, the order time takeout.created.
+			content.Append(p.SetAlign()).Append(p.SetFontSize(1, 0)).AppendLine("#" + takeout.id + bill).Append(p.SetFontSize(1, 1)).AppendLine(Setting.Name).Append(p.SetAlign(true)).Append(p.SetFontSize(0, 0)).AppendLine(time + takeout.time.ToString("MM/dd HH:mm")).AppendLine("下单时间：" + takeout.created.ToString("MM/dd HH:mm")).AppendLine("服务员：" + takeout.checker).AppendLine("----------------------------------------").AppendLine("菜品名称                  数量      金额").AppendLine("----------------------------------------");
 			decimal sum = 0m;
 			foreach (dishing dish in takeout.dishes)
 			{

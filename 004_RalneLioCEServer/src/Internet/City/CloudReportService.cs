@@ -84,10 +84,10 @@ namespace RalneLio.CE.Server.Internet.City
             }
             catch (Exception de)
             {
-                // If a StartFail handler returns true, the thread sleeps five seconds but State
-                // stays false, so Start will not run again; with no handler or a false return,
-                // State goes back to null and Start may be called again.
-                if (MethodManager.Func(StartFail, de, true)) Thread.Sleep(5000);
+                // If a StartFail handler returns true (as also with no handler, or one that
+                // throws), the start is tried again after five seconds while State stays false;
+                // with a false return, State goes back to null and Start may be called again.
+                if (MethodManager.Func(StartFail, de, true)) ScheduleManager.Add(DateTime.Now.AddSeconds(5), Start);
                 else State = null;
             }
         }

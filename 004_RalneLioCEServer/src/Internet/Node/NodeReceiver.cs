@@ -175,6 +175,8 @@ namespace RalneLio.CE.Server.Internet.Node
                     }
                     catch (Exception e)
                     {
+                        // A receiver closed on purpose (disconnect, printer error timeout) stays closed.
+                        if (!Eanbled) return;
                         Close();
                         Thread.Sleep(5000);
                         Disconnected(e);
