@@ -50,27 +50,12 @@ namespace RalneLio.CE.Tests
             return TestHosts.Wait(states, s => ends.Contains(s.Key)).Key;
         }
 
-        /// <summary>Logs in with the stand-in account and authorizes its admin restaurant as the authorize window does.</summary>
-        static Exception Authorize(PosType posType, ProviderType provider, System.Data.Common.DbConnection connection)
-        {
-            var login = CenterCaller.account.login("demo", "demo123");
-            Assert.False(login.IsFail, login.Message);
-            var restaurant = login.restaurants.First(r => r.role == 0);
-            NodeCaller.HttpHost = restaurant.host;
-
-            Exception result = null;
-            var ended = new ManualResetEventSlim();
-            Init.Authorize(posType, provider, connection, login, restaurant, m => { }, e => { result = e; ended.Set(); });
-            Assert.True(ended.Wait(30000));
-            return result;
-        }
-
         [Fact]
         public void FirstRunAuthorizationCreatesTheLocalDatabaseAndTheNextStartSucceeds()
         {
             Assert.Equal(Init.State.NotConfig, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
 
-            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
+            Assert.Null(TestHosts.Authorize(PosType.None, default(ProviderType), null));
             Assert.True(File.Exists(LocalDb));
 
             Assert.Equal(Init.State.Succeed, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
@@ -104,7 +89,7 @@ namespace RalneLio.CE.Tests
             Assert.Contains("User ID=sa", connection.ConnectionString);
             Assert.Contains("Integrated Security=True", PosManager.Database.ConnectionCreate(ProviderType.System_Data_SqlClient, NoServer, "pos", "", null).ConnectionString);
 
-            var e = Authorize(PosType.Hotspot, ProviderType.System_Data_SqlClient, connection);
+            var e = TestHosts.Authorize(PosType.Hotspot, ProviderType.System_Data_SqlClient, connection);
 
             Assert.IsType<InvalidOperationException>(e);
             Assert.False(File.Exists(LocalDb));
@@ -113,8 +98,7 @@ namespace RalneLio.CE.Tests
         [Fact]
         public void PosConnectionFailuresAreReportedUntilStopAndNoSucceedFollows()
         {
-            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
-            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.Succeed, Init.State.Fail));
+            TestHosts.AuthorizeAndStart();
             Init.Exit();
             Assert.False(Init.Stop());
             Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
@@ -136,29 +120,26 @@ namespace RalneLio.CE.Tests
         [Fact]
         public void PrinterSettingIsStoredAndThePrinterServiceFollowsIt()
         {
-            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
-            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.Succeed, Init.State.Fail));
-            var printerStates = new BlockingCollection<Server.Print.PrinterState>();
-            Action<Server.Print.PrinterState> handler = printerStates.Add;
-            PrinterManager.StateChange += handler;
-            try
+            TestHosts.AuthorizeAndStart();
+            var printer = TestHosts.StandIns.Printer;
+
+            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
             {
-                Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
-                {
-                    { string.Empty, new Dictionary<string, string> { { "Printer", TestHosts.StandIns.Printer.Host } } }
-                });
-                Setting.Manager.Load();
-                Assert.Equal(TestHosts.StandIns.Printer.Host, Setting.Printer);
-                TestHosts.Wait(printerStates, s => s == Server.Print.PrinterState.Normal);
-            }
-            finally { PrinterManager.StateChange -= handler; }
+                { string.Empty, new Dictionary<string, string> { { "Printer", printer.Host } } }
+            });
+
+            Setting.Manager.Load();
+            Assert.Equal(printer.Host, Setting.Printer);
+            // The printer service starts on the setting and prints on that printer.
+            var marker = "设置测试 " + Guid.NewGuid();
+            TestHosts.Until(() => { try { PrinterManager.Add(new Server.Print.PrintTaskTest(marker)); return true; } catch (NullReferenceException) { return false; } });
+            TestHosts.Wait(printer.Slips, slip => slip == marker);
         }
 
         [Fact]
         public void LogOutRemovesTheLocalDatabaseAndTheNextStartNeedsAuthorization()
         {
-            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
-            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.Succeed, Init.State.Fail));
+            TestHosts.AuthorizeAndStart();
 
             Init.Reset();
 

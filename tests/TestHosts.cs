@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Concurrent;
+using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using RalneLio.CE.Server.Internet;
 using RalneLio.CE.Stubs;
 using Xunit;
+using Init = RalneLio.CE.Server.Manager.Init;
+using PosType = RalneLio.CE.Server.Setting.Pos.PosType;
+using ProviderType = RalneLio.CE.Server.Setting.Pos.DbProviderType;
 
 namespace RalneLio.CE.Tests
 {
@@ -34,6 +40,44 @@ namespace RalneLio.CE.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>Logs in with the stand-in account and authorizes its admin restaurant as the authorize window does.</summary>
+        public static Exception Authorize(PosType posType, ProviderType provider, DbConnection connection)
+        {
+            Ensure();
+            var login = CenterCaller.account.login("demo", "demo123");
+            Assert.False(login.IsFail, login.Message);
+            var restaurant = login.restaurants.First(r => r.role == 0);
+            NodeCaller.HttpHost = restaurant.host;
+
+            Exception result = null;
+            var ended = new ManualResetEventSlim();
+            Init.Authorize(posType, provider, connection, login, restaurant, m => { }, e => { result = e; ended.Set(); });
+            Assert.True(ended.Wait(30000));
+            return result;
+        }
+
+        /// <summary>A first run: authorization without POS, then a start up to Succeed.</summary>
+        public static void AuthorizeAndStart()
+        {
+            Init.Exit();
+            Init.Reset();
+            Assert.Null(Authorize(PosType.None, default(ProviderType), null));
+            var states = new BlockingCollection<Init.State>();
+            Init.Start((state, arg, e) => states.Add(state));
+            Assert.Equal(Init.State.Succeed, Wait(states, s => s == Init.State.Succeed || s == Init.State.Fail));
+        }
+
+        /// <summary>Repeats until the condition holds, or fails after the timeout.</summary>
+        public static void Until(Func<bool> condition, int timeout = 20000)
+        {
+            var end = DateTime.Now.AddMilliseconds(timeout);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting");
+                Thread.Sleep(100);
+            }
         }
 
         /// <summary>Takes items until one matches, or fails after the timeout.</summary>

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using RalneLio.CE.Server;
+using RalneLio.CE.Server.Internet.City;
+using Xunit;
+
+namespace RalneLio.CE.Tests
+{
+    /// <summary>
+    /// The cloud report service's start, as the main window's handlers answer it.
+    /// </summary>
+    public class CloudReportTests
+    {
+        [Fact]
+        public void WithoutPosTheReportModuleIsDisabled()
+        {
+            TestHosts.AuthorizeAndStart();
+            var fails = new BlockingCollection<Exception>();
+            Func<Exception, bool> handler = e => { fails.Add(e); return true; };
+            CloudReportService.StartFail += handler;
+            try
+            {
+                Assert.False(CloudReportService.Start());
+                Assert.Null(TestHosts.Wait(fails, e => true));
+            }
+            finally { CloudReportService.StartFail -= handler; }
+        }
+
+        [Fact]
+        public void AFailedStartIsTriedAgainWhileTheHandlerAnswersTrue()
+        {
+            TestHosts.AuthorizeAndStart();
+            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
+            {
+                { "Pos", new Dictionary<string, string> { { "Type", "Hotspot" }, { "Provider", "System_Data_SqlClient" }, { "Connection", "Data Source=127.0.0.1,1;Initial Catalog=pos;User ID=sa;Password=secret;Connect Timeout=2" } } }
+            });
+            var fails = new BlockingCollection<KeyValuePair<DateTime, Exception>>();
+            Func<Exception, bool> handler = e => { fails.Add(new KeyValuePair<DateTime, Exception>(DateTime.Now, e)); return fails.Count < 2; };
+            CloudReportService.StartFail += handler;
+            try
+            {
+                Assert.True(CloudReportService.Start());
+                var first = TestHosts.Wait(fails, f => true);
+                var second = TestHosts.Wait(fails, f => true);
+                Assert.NotNull(first.Value);
+                Assert.NotNull(second.Value);
+                Assert.True(second.Key - first.Key >= TimeSpan.FromSeconds(4));
+                // Answered false, the service may be started again.
+                TestHosts.Until(() => CloudReportService.State == null);
+            }
+            finally { CloudReportService.StartFail -= handler; }
+        }
+    }
+}

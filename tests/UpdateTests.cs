@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Ionic.Zip;
+using RalneLio.CE.Server.Internet.Update;
+using Xunit;
+
+namespace RalneLio.CE.Tests
+{
+    /// <summary>
+    /// The auto update job through UpdateService.Get, against the update stand-in.
+    /// </summary>
+    public class UpdateTests : UpdateService.IGetMessager
+    {
+        readonly List<string> calls = new List<string>();
+        string package, backup;
+
+        /// <summary>Empties the update stand-in's folder and serves the given files there.</summary>
+        public static void Serve(params string[] files)
+        {
+            TestHosts.Ensure();
+            foreach (var file in Directory.GetFiles(TestHosts.Packages)) File.Delete(file);
+            foreach (var file in files)
+            {
+                var path = Path.Combine(TestHosts.Packages, file);
+                if (file.EndsWith(".zip"))
+                    using (var zip = new ZipFile())
+                    {
+                        zip.AddEntry("RalneLio.CE.Server.UI.WPF.exe", "program " + file);
+                        zip.AddEntry("Store/ce.sourcedb3", "template " + file);
+                        zip.Save(path);
+                    }
+                else File.WriteAllText(path, "updater " + file);
+            }
+        }
+
+        [Fact]
+        public void WithNoNewerVersionTheCheckEndsWithNothingToApply()
+        {
+            Serve("1.0.0.0.zip");
+            Assert.False(UpdateService.Get(this));
+            Assert.Equal(new[] { "End:" }, calls);
+            Assert.Null(package);
+        }
+
+        [Fact]
+        public void ANewerVersionIsDownloadedAndUnzippedForTheUpdater()
+        {
+            Serve("0.9.0.0.zip", "1.5.0.0.zip");
+            Assert.True(UpdateService.Get(this));
+
+            var scope = UpdateService.Version + "_1.5.0.0";
+            Assert.Equal(new[] { "Download", "Unzip", "End:" + UpdateService.PackageDirectory + scope + "\\" }, calls);
+            Assert.Equal(UpdateService.BackupDirectory + scope + ".Backup\\", backup);
+            Assert.Equal("program 1.5.0.0.zip", File.ReadAllText(package + "RalneLio.CE.Server.UI.WPF.exe"));
+            Assert.Equal("template 1.5.0.0.zip", File.ReadAllText(package + "Store\\ce.sourcedb3"));
+        }
+
+        [Fact]
+        public void ANewerUpdaterReplacesUpdateExe()
+        {
+            Serve("2.0.0.0.Update.exe");
+            try
+            {
+                UpdateService.Get(this);
+
+                Assert.Equal(new[] { "UpdaterDownload", "UpdaterEnd", "End:" }, calls);
+                Assert.Equal("updater 2.0.0.0.Update.exe", File.ReadAllText(UpdateService.UpdaterPath));
+                Assert.Equal("2.0.0.0", UpdateService.UpdaterVersion);
+                Assert.Empty(Directory.GetFiles(FileManager.BaseDirectory, "*.Update.exe*"));
+            }
+            finally
+            {
+                File.Delete(UpdateService.UpdaterPath);
+                UpdateService.UpdaterVersion = null;
+            }
+        }
+
+        void UpdateService.IGetMessager.UpdaterDownload(int progress) { calls.Add("UpdaterDownload"); }
+        void UpdateService.IGetMessager.UpdaterEnd() { calls.Add("UpdaterEnd"); }
+        void UpdateService.IGetMessager.Download(int progress) { calls.Add("Download"); }
+        void UpdateService.IGetMessager.Unzip() { calls.Add("Unzip"); }
+        void UpdateService.IGetMessager.End(Exception exception) { calls.Add("End!" + exception); }
+        void UpdateService.IGetMessager.End(string packageDirectory, string backupDirectory)
+        {
+            calls.Add("End:" + packageDirectory);
+            package = packageDirectory;
+            backup = backupDirectory;
+        }
+    }
+}
