@@ -22,6 +22,8 @@ namespace RalneLio.CE
         public static string ConnectString;
         static LogHelper()
         {
+            LogDirectoryPath = FileManager.BaseDirectory + "log\\"; //程序运行目录\log\
+            if (!Directory.Exists(LogDirectoryPath)) Directory.CreateDirectory(LogDirectoryPath);
             ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings["log"];
             if (cs == null)
             {
@@ -43,9 +45,6 @@ namespace RalneLio.CE
                     Write = WriteDB;
                 }
             }
-
-            LogDirectoryPath = FileManager.BaseDirectory + "log\\"; //程序运行目录\log\
-            if (!Directory.Exists(LogDirectoryPath)) Directory.CreateDirectory(LogDirectoryPath);
         }
 
         /// <summary>

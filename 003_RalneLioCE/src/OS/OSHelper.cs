@@ -80,7 +80,10 @@ namespace RalneLio.CE.OS
             }
             SymmetricAlgorithm sa = SymmetricAlgorithm.Create(algorithmName);
             sa.Key = Encoding.UTF8.GetBytes(key);
-            sa.IV = new Byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
+            // The fixed 8-byte IV is repeated to the algorithm's block size (16 bytes for Rijndael).
+            Byte[] iv = new Byte[sa.BlockSize / 8];
+            for (int i = 0; i < iv.Length; i++) iv[i] = new Byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF }[i % 8];
+            sa.IV = iv;
             return sa;
         }
 
