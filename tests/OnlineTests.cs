@@ -31,7 +31,7 @@ namespace RalneLio.CE.Tests
         public OnlineFixture()
         {
             TestHosts.AuthorizeAndStart();
-            UpdateTests.Serve("9.0.0.0.zip");
+            TestHosts.ServeUpdates("9.0.0.0.zip");
             Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
             {
                 { string.Empty, new Dictionary<string, string> { { "Printer", TestHosts.StandIns.Printer.Host } } }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Ionic.Zip;
 using RalneLio.CE.Server.Internet;
 using RalneLio.CE.Stubs;
 using Xunit;
@@ -40,6 +41,24 @@ namespace RalneLio.CE.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>Empties the update stand-in's folder and serves the given files there.</summary>
+        public static void ServeUpdates(params string[] files)
+        {
+            foreach (var file in Directory.GetFiles(Packages)) File.Delete(file);
+            foreach (var file in files)
+            {
+                var path = Path.Combine(Packages, file);
+                if (file.EndsWith(".zip"))
+                    using (var zip = new ZipFile())
+                    {
+                        zip.AddEntry("RalneLio.CE.Server.UI.WPF.exe", "program " + file);
+                        zip.AddEntry("Store/ce.sourcedb3", "template " + file);
+                        zip.Save(path);
+                    }
+                else File.WriteAllText(path, "updater " + file);
+            }
         }
 
         /// <summary>Logs in with the stand-in account and authorizes its admin restaurant as the authorize window does.</summary>

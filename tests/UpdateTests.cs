@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Ionic.Zip;
 using RalneLio.CE.Server.Internet.Update;
 using Xunit;
 
@@ -15,29 +14,10 @@ namespace RalneLio.CE.Tests
         readonly List<string> calls = new List<string>();
         string package, backup;
 
-        /// <summary>Empties the update stand-in's folder and serves the given files there.</summary>
-        public static void Serve(params string[] files)
-        {
-            TestHosts.Ensure();
-            foreach (var file in Directory.GetFiles(TestHosts.Packages)) File.Delete(file);
-            foreach (var file in files)
-            {
-                var path = Path.Combine(TestHosts.Packages, file);
-                if (file.EndsWith(".zip"))
-                    using (var zip = new ZipFile())
-                    {
-                        zip.AddEntry("RalneLio.CE.Server.UI.WPF.exe", "program " + file);
-                        zip.AddEntry("Store/ce.sourcedb3", "template " + file);
-                        zip.Save(path);
-                    }
-                else File.WriteAllText(path, "updater " + file);
-            }
-        }
-
         [Fact]
         public void WithNoNewerVersionTheCheckEndsWithNothingToApply()
         {
-            Serve("1.0.0.0.zip");
+            TestHosts.ServeUpdates("1.0.0.0.zip");
             Assert.False(UpdateService.Get(this));
             Assert.Equal(new[] { "End:" }, calls);
             Assert.Null(package);
@@ -46,7 +26,7 @@ namespace RalneLio.CE.Tests
         [Fact]
         public void ANewerVersionIsDownloadedAndUnzippedForTheUpdater()
         {
-            Serve("0.9.0.0.zip", "1.5.0.0.zip");
+            TestHosts.ServeUpdates("0.9.0.0.zip", "1.5.0.0.zip");
             Assert.True(UpdateService.Get(this));
 
             var scope = UpdateService.Version + "_1.5.0.0";
@@ -59,7 +39,7 @@ namespace RalneLio.CE.Tests
         [Fact]
         public void ANewerUpdaterReplacesUpdateExe()
         {
-            Serve("2.0.0.0.Update.exe");
+            TestHosts.ServeUpdates("2.0.0.0.Update.exe");
             try
             {
                 UpdateService.Get(this);
