@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using RalneLio.CE.Server;
+using RalneLio.CE.Server.Business.Core.Setting;
 using RalneLio.CE.Server.Internet;
 using RalneLio.CE.Server.Internet.City;
 using RalneLio.CE.Server.Internet.Node;
@@ -32,10 +33,11 @@ namespace RalneLio.CE.Tests
         {
             TestHosts.AuthorizeAndStart();
             TestHosts.ServeUpdates("9.0.0.0.zip");
-            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
-            {
-                { string.Empty, new Dictionary<string, string> { { "Printer", TestHosts.StandIns.Printer.Host } } }
-            });
+            // The printer is stored and loaded as the program starts with it; one that an earlier
+            // test started is closed, so this start raises the printer's states.
+            new SettingBLL().Update(string.Empty, "Printer", TestHosts.StandIns.Printer.Host);
+            Setting.Manager.Load();
+            PrinterManager.Close();
 
             InternetManager.ConnectionChanged += connectionChanged = b => Events.Add("online:" + b);
             CloudReportService.StartFail += reportStartFail = e =>
