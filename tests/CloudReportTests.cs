@@ -31,10 +31,7 @@ namespace RalneLio.CE.Tests
         public void AFailedStartIsTriedAgainWhileTheHandlerAnswersTrue()
         {
             TestHosts.AuthorizeAndStart();
-            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
-            {
-                { "Pos", new Dictionary<string, string> { { "Type", "Hotspot" }, { "Provider", "System_Data_SqlClient" }, { "Connection", "Data Source=127.0.0.1,1;Initial Catalog=pos;User ID=sa;Password=secret;Connect Timeout=2" } } }
-            });
+            TestHosts.ConfigureUnreachablePos();
             var fails = new BlockingCollection<KeyValuePair<DateTime, Exception>>();
             Func<Exception, bool> handler = e => { fails.Add(new KeyValuePair<DateTime, Exception>(DateTime.Now, e)); return fails.Count < 2; };
             CloudReportService.StartFail += handler;

@@ -20,8 +20,7 @@ namespace RalneLio.CE.Tests
     /// </summary>
     public class StartupTests : IDisposable
     {
-        /// <summary>A SQL Server address where nothing listens.</summary>
-        const string NoServer = "127.0.0.1,1";
+        const string NoServer = TestHosts.NoSqlServer;
         static readonly string LocalDb = FileManager.Path("Data\\ce.db3");
 
         readonly BlockingCollection<KeyValuePair<Init.State, Exception>> states = new BlockingCollection<KeyValuePair<Init.State, Exception>>();
@@ -101,10 +100,7 @@ namespace RalneLio.CE.Tests
             TestHosts.AuthorizeAndStart();
             Init.Exit();
             Assert.False(Init.Stop());
-            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
-            {
-                { "Pos", new Dictionary<string, string> { { "Type", "Hotspot" }, { "Provider", "System_Data_SqlClient" }, { "Connection", "Data Source=" + NoServer + ";Initial Catalog=pos;User ID=sa;Password=secret;Connect Timeout=2" } } }
-            });
+            TestHosts.ConfigureUnreachablePos();
 
             Assert.Equal(Init.State.ConnectFail, StartUntil(Init.State.ConnectFail, Init.State.Succeed, Init.State.Fail));
             Assert.NotNull(TestHosts.Wait(states, s => s.Key == Init.State.ConnectFail).Value);

@@ -77,6 +77,18 @@ namespace RalneLio.CE.Tests
             return result;
         }
 
+        /// <summary>A SQL Server address where nothing listens.</summary>
+        public const string NoSqlServer = "127.0.0.1,1";
+
+        /// <summary>Configures the maker's own POS on a SQL Server where nothing listens, as the settings would hold it.</summary>
+        public static void ConfigureUnreachablePos()
+        {
+            Server.Setting.Manager.Update(new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>
+            {
+                { "Pos", new System.Collections.Generic.Dictionary<string, string> { { "Type", "Hotspot" }, { "Provider", "System_Data_SqlClient" }, { "Connection", "Data Source=" + NoSqlServer + ";Initial Catalog=pos;User ID=sa;Password=secret;Connect Timeout=2" } } }
+            });
+        }
+
         /// <summary>A first run: authorization without POS, then a start up to Succeed.</summary>
         public static void AuthorizeAndStart()
         {
