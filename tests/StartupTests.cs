@@ -95,6 +95,17 @@ namespace RalneLio.CE.Tests
         }
 
         [Fact]
+        public void AuthorizationTheNodeRefusesGivesItsErrorAndLeavesNoLocalDatabase()
+        {
+            var e = TestHosts.Authorize(PosType.None, default(ProviderType), null, "unknown");
+
+            Assert.IsType<CeException>(e);
+            Assert.Equal("登录凭证无效", e.Message);
+            Assert.False(File.Exists(LocalDb));
+            Assert.Equal(Init.State.NotConfig, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
+        }
+
+        [Fact]
         public void PosConnectionFailuresAreReportedUntilStopAndNoSucceedFollows()
         {
             TestHosts.AuthorizeAndStart();

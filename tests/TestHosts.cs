@@ -62,11 +62,12 @@ namespace RalneLio.CE.Tests
         }
 
         /// <summary>Logs in with the stand-in account and authorizes its admin restaurant as the authorize window does.</summary>
-        public static Exception Authorize(PosType posType, ProviderType provider, DbConnection connection)
+        public static Exception Authorize(PosType posType, ProviderType provider, DbConnection connection, string alToken = null)
         {
             Ensure();
             var login = CenterCaller.account.login("demo", "demo123");
             Assert.False(login.IsFail, login.Message);
+            if (alToken != null) login.al_token = alToken;
             var restaurant = login.restaurants.First(r => r.role == 0);
             NodeCaller.HttpHost = restaurant.host;
 

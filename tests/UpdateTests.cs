@@ -56,7 +56,8 @@ namespace RalneLio.CE.Tests
             }
         }
 
-        void UpdateService.IGetMessager.UpdaterDownload(int progress) { calls.Add("UpdaterDownload"); }
+        // The windows show the updater download only for a negative progress, its start.
+        void UpdateService.IGetMessager.UpdaterDownload(int progress) { if (progress < 0) calls.Add("UpdaterDownload"); }
         void UpdateService.IGetMessager.UpdaterEnd() { calls.Add("UpdaterEnd"); }
         void UpdateService.IGetMessager.Download(int progress) { calls.Add("Download"); }
         void UpdateService.IGetMessager.Unzip() { calls.Add("Unzip"); }

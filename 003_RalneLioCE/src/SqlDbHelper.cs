@@ -1077,9 +1077,7 @@ namespace RalneLio.CE
         /// <returns>成功返回null，否则返回失败原因。</returns>
         public static string TestConnect(string testConnectString, int timeout)
         {
-            // The event starts in the signaled state, so the WaitOne below returns at once and
-            // does not wait for the connect attempt.
-            AutoResetEvent aResetEvent = new AutoResetEvent(true);
+            AutoResetEvent aResetEvent = new AutoResetEvent(false);
             string FailMessage = null;
             Thread thread = new Thread(x =>
                 {

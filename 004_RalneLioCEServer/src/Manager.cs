@@ -126,12 +126,10 @@ namespace RalneLio.CE.Server
                         messager("正在授权...");
                         //连接到中心服务器进行模拟POS授权
                         var authorize = pos.authorize(accountLogin.al_token, restaurant.id, null);
-                        // An authorization refusal returns without deleting the new database file,
-                        // unlike the exception path.
+                        // A refusal takes the exception path, so the new database file is deleted.
                         if (authorize.IsFail)
                         {
-                            ended(new CeException((R)authorize));
-                            return;
+                            throw new CeException((R)authorize);
                         }
 
                         messager("正在保存配置...");

@@ -7,10 +7,16 @@ using Xunit;
 namespace RalneLio.CE.Tests.Library
 {
     /// <summary>
-    /// Logging, encryption, text padding, files and safe calls.
+    /// Logging and its log database check, encryption, text padding, files and safe calls.
     /// </summary>
     public class ToolTests
     {
+        [Fact]
+        public void TestConnectReportsAFailureForASqlServerWhereNothingListens()
+        {
+            Assert.False(string.IsNullOrEmpty(SqlDbHelper.TestConnect("Data Source=127.0.0.1,1;Initial Catalog=log;User ID=sa;Password=secret", 2)));
+        }
+
         [Fact]
         public void LogHelperWritesEachLevelToTheLogFolderFileForThatLevelAndDay()
         {

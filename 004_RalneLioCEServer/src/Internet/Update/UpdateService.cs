@@ -56,7 +56,7 @@ namespace RalneLio.CE.Server.Internet.Update
                 check.result result = UpdateCaller.check(new check(Version, UpdaterVersion));
                 if (!string.IsNullOrEmpty(result.updaterVersion) && result.updaterVersion != UpdaterVersion)
                 {
-                    messager.UpdaterDownload(0);
+                    messager.UpdaterDownload(-1);
                     string localTemp = FileManager.BaseDirectory + result.updaterVersion + ".Update.exe";
                     WebManager.Download(result.updaterFile, localTemp, true);
                     if (File.Exists(UpdaterPath))

@@ -13,7 +13,7 @@ namespace RalneLio.CE.Server.Business.Pos.TianCai.ReportGather.DataAccess
         /// <summary>
         /// 此数据库最开始的日期
         /// </summary>
-		public DateTime? FirstDate { get { var value = Start().ExecuteScalar("select min(dtCreate) from TCF_TS"); return value == null ? (DateTime?)null : ((DateTime) value).Date; } }
+		public DateTime? FirstDate { get { var value = Start().ExecuteScalar("select min(dtCreate) from TCF_TS"); return value is DateTime ? ((DateTime) value).Date : (DateTime?)null; } }
 		/// <summary>
         /// 最后更新时间
 		/// </summary>
