@@ -244,8 +244,8 @@ namespace RalneLio.CE.Server.UI.WPF
                 //所有功能都需要连接到拥有账号的班长中心!
                 NodeCaller.HttpHost = restaurant.host;
 
-                // The Tag of the chosen item gives the POS type: 0 means no POS connection, 1
-                // means SQL Server.
+                // The Tag of the chosen item is the POS type's number: 0 means no POS connection,
+                // every other item is a POS on SQL Server.
                 var dbType = (CePos.PosType)int.Parse((PosComboBox.SelectedItem as ComboBoxItem).Tag.ToString());
                 var dbSqlProvider = default(CePos.DbProviderType);
                 DbConnection dbConnection = null;

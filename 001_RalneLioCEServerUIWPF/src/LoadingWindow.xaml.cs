@@ -192,8 +192,11 @@ namespace RalneLio.CE.Server.UI.WPF
 
         void UpdateService.IGetMessager.End(Exception exception)
         {
-            MessageBox.Show(this, "对不起,更新程序出错了,程序将退出!\r\n请检查网络连接或用户的操作权限.\r\n" + exception.Message);
-            App.Current.Dispatcher.InvokeShutdown();
+            this.Invoke(() =>
+            {
+                MessageBox.Show(this, "对不起,更新程序出错了,程序将退出!\r\n请检查网络连接或用户的操作权限.\r\n" + exception.Message);
+                App.Current.Dispatcher.InvokeShutdown();
+            });
         }
 
         void UpdateService.IGetMessager.End(string packageDirectory, string backupDirectory)

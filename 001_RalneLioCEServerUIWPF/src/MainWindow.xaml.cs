@@ -315,7 +315,8 @@ namespace RalneLio.CE.Server.UI.WPF
 		private void AutoRunChange(bool isRun)
 		{
 			// The checkbox stays disabled until the background AutoRunSet finishes, so toggles
-			// cannot overlap.
+			// cannot overlap, and a change made while it is disabled (the revert) starts none.
+			if (!this.RunCheckBox.IsEnabled) return;
 			this.RunCheckBox.IsEnabled = false;
 			ThreadPool.QueueUserWorkItem(delegate(object o)
 			{
@@ -325,10 +326,8 @@ namespace RalneLio.CE.Server.UI.WPF
 					this.RunCheckBox.Invoke(delegate
 					{
 						//出错还原
-						this.RunCheckBox.IsEnabled = true;
-						// On failure the checkbox is reset to the old state, which fires the
-						// opposite handler and calls AutoRunSet once more.
 						this.RunCheckBox.IsChecked = !isRun;
+						this.RunCheckBox.IsEnabled = true;
 					});
 					exception.Show("修改启动项失败,请检查权限或是否有安全软件阻止了操作!", this);
 				}
