@@ -129,11 +129,16 @@ namespace RalneLio.CE.Tests
         {
             TestHosts.AuthorizeAndStart();
             var printer = TestHosts.StandIns.Printer;
-
-            Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
-            {
-                { string.Empty, new Dictionary<string, string> { { "Printer", printer.Host } } }
-            });
+            // The main window attaches to the printer service before any setting changes. A
+            // printer an earlier test left is closed and its setting emptied, so this value starts it.
+            Action<Server.Print.PrinterState> shown = state => { };
+            PrinterManager.StateChange += shown;
+            PrinterManager.Close();
+            foreach (var host in new[] { string.Empty, printer.Host })
+                Setting.Manager.Update(new Dictionary<string, Dictionary<string, string>>
+                {
+                    { string.Empty, new Dictionary<string, string> { { "Printer", host } } }
+                });
 
             Setting.Manager.Load();
             Assert.Equal(printer.Host, Setting.Printer);
@@ -141,6 +146,7 @@ namespace RalneLio.CE.Tests
             var marker = "设置测试 " + Guid.NewGuid();
             TestHosts.Until(() => { try { PrinterManager.Add(new Server.Print.PrintTaskTest(marker)); return true; } catch (NullReferenceException) { return false; } });
             TestHosts.Wait(printer.Slips, slip => slip == marker);
+            PrinterManager.StateChange -= shown;
         }
 
         [Fact]
