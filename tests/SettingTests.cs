@@ -88,5 +88,18 @@ namespace RalneLio.CE.Tests
             Setting.Manager.Load();
             Assert.Equal(before, Setting.Pos.Type);
         }
+
+        [Fact]
+        public void AReaderLeftOpenIsClosedByTheNextQuery()
+        {
+            using (var db = new CoreDB())
+            {
+                var first = db.ExecuteReader("SELECT Setting_Key FROM Setting");
+                Assert.True(first.Read());
+                var second = db.ExecuteReader("SELECT COUNT(*) FROM Setting");
+                Assert.True(first.IsClosed);
+                Assert.True(second.Read());
+            }
+        }
     }
 }

@@ -141,7 +141,7 @@ namespace RalneLio.CE
                             source.Append(content.Substring(lastPosition, i - lastPosition)).Append("\\\"");
                             lastPosition = i + 1;
                         }
-                        else if (c < 14)
+                        else if (c < ' ')
                         {
                             source.Append(content.Substring(lastPosition, i - lastPosition));
                             if (c == '\n')
@@ -163,6 +163,11 @@ namespace RalneLio.CE
                             else if (c == '\b')
                             {
                                 source.Append("\\b");
+                            }
+                            else
+                            {
+                                // Control codes without a short escape are written as \u00XX.
+                                source.Append("\\u").Append(((int)c).ToString("x4"));
                             }
 
                             lastPosition = i + 1;

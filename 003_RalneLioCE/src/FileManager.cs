@@ -52,9 +52,9 @@ namespace RalneLio.CE
             if (File.Exists(filePath))
             {
                 var serializer = new XmlSerializer(typeof(T));
-                // FileMode.Open opens the file for read/write with no sharing. The stream is
-                // closed before the result reaches the caller.
-                using (var fileStream = new FileStream(filePath, FileMode.Open))
+                // The file is opened for reading only. The stream is closed before the result
+                // reaches the caller.
+                using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     return (T)serializer.Deserialize(fileStream);
                 }

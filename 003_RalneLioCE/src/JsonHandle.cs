@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Text;
 
 namespace RalneLio.CE
@@ -64,9 +65,8 @@ namespace RalneLio.CE
                     // which is handled in the outer else branch.
                     if (c < '#')
                     {
-                        // Other control codes below 14 are dropped, because lastPosition skips
-                        // them without appending anything.
-                        if (c < 14)
+                        // Control codes without a short escape are written as \u00XX.
+                        if (c < ' ')
                         {
                             if (c == '\n')
                             {
@@ -87,6 +87,10 @@ namespace RalneLio.CE
                             else if (c == '\b')
                             {
                                 ThisBuffer.Append(value, lastPosition, i - lastPosition).Append("\\b");
+                            }
+                            else
+                            {
+                                ThisBuffer.Append(value, lastPosition, i - lastPosition).Append("\\u").Append(((int)c).ToString("x4"));
                             }
 
                             lastPosition = i + 1;
@@ -148,9 +152,9 @@ namespace RalneLio.CE
 
         private JsonHandle AddValue<T>(string key, T value)
         {
-            // The value is written with StringBuilder.Append, which uses its ToString with no
-            // quotes and no escaping. Only numeric or pre-built JSON values belong here.
-            ThisBuffer.Append('\"').Append(key).Append("\":").Append(value).Append(',');
+            // The value is written with its invariant-culture text, with no quotes and no
+            // escaping. Only numeric or pre-built JSON values belong here.
+            ThisBuffer.Append('\"').Append(key).Append("\":").Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append(',');
             return this;
         }
 
@@ -178,9 +182,8 @@ namespace RalneLio.CE
         private JsonHandle AddFormat(string key, decimal value)
         {
             // The format drops trailing zeros and the decimal point: 12.500m gives 12.5 and 3.00m
-            // gives 3. It keeps up to 18 fractional digits, and the result follows the current
-            // culture's decimal separator.
-            ThisBuffer.Append('\"').Append(key).Append("\":").Append(value.ToString("0.##################")).Append(',');
+            // gives 3. It keeps up to 18 fractional digits, always with a '.' separator.
+            ThisBuffer.Append('\"').Append(key).Append("\":").Append(value.ToString("0.##################", CultureInfo.InvariantCulture)).Append(',');
             return this;
         }
 
@@ -330,14 +333,19 @@ namespace RalneLio.CE
                     // Database NULL values from DataRow or DbDataReader are written as JSON null.
                     AddNull(key);
                 }
-                else if (type == _typeStringBuilder)
+                else if (type == _typeStringBuilder || value is Enum || value is char)
                 {
+                    // An enum is written as its member name, quoted like a char.
                     AddStringSafe(key, value.ToString());
+                }
+                else if (value is byte[])
+                {
+                    AddString(key, Convert.ToBase64String(value as byte[]));
                 }
                 else
                 {
-                    // Numbers, enums and any other type are written with their ToString output,
-                    // unquoted. An enum therefore appears as its member name without quotes.
+                    // Numbers and any other type are written unquoted with their invariant-culture
+                    // text.
                     AddValue(key, value);
                 }
             }
@@ -432,10 +440,14 @@ namespace RalneLio.CE
         string IJObjectMain.End()
         {
             // Replaces the trailing comma with '}'. For example, {"result":0,"a":1, becomes
-            // {"result":0,"a":1}
+            // {"result":0,"a":1}, and an empty builder's { becomes {}
             if (ThisBuffer[ThisBuffer.Length - 1] == ',')
             {
                 ThisBuffer[ThisBuffer.Length - 1] = '}';
+            }
+            else
+            {
+                ThisBuffer.Append('}');
             }
             return ThisBuffer.ToString();
         }
@@ -527,9 +539,13 @@ namespace RalneLio.CE
                 {
                     ArrayAddString(value);
                 }
-                else if (type == _typeStringBuilder)
+                else if (type == _typeStringBuilder || value is Enum || value is char)
                 {
                     ArrayAddStringSafe(value.ToString());
+                }
+                else if (value is byte[])
+                {
+                    ArrayAddString(Convert.ToBase64String(value as byte[]));
                 }
                 else if (type == _typeDBNull)
                 {
@@ -537,8 +553,9 @@ namespace RalneLio.CE
                 }
                 else
                 {
-                    // Other types are written unquoted and unescaped, using their ToString output.
-                    ThisBuffer.Append(value).Append(',');
+                    // Other types are written unquoted and unescaped, using their invariant-culture
+                    // text.
+                    ThisBuffer.Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append(',');
                 }
             }
             return this;
@@ -546,8 +563,13 @@ namespace RalneLio.CE
 
         private JsonHandle ArrayAdd<T>(params T[] values)
         {
-            // The branch is chosen from the first element's runtime type only. An empty array
-            // throws here, and a null first element throws a NullReferenceException.
+            // The branch is chosen from the first element's runtime type. An empty array writes
+            // nothing, and with a null first element each value is written on its own.
+            if (values.Length == 0 || values[0] == null)
+            {
+                foreach (var value in values) ArrayAdd(value);
+                return this;
+            }
             Type type = values[0].GetType();
             if (type == _typeString || type == _typeStringBuilder)
             {
@@ -595,7 +617,7 @@ namespace RalneLio.CE
             {
                 foreach (var value in values)
                 {
-                    ThisBuffer.Append(value).Append(',');
+                    ArrayAdd(value);
                 }
             }
             return this;
@@ -673,7 +695,7 @@ namespace RalneLio.CE
         IJArrayMain IJArrayMain.Add(Guid value) { return ArrayAddString(value); }
         IJArrayMain IJArrayMain.Add(bool value) { return ArrayAdd(value); }
         IJArrayMain IJArrayMain.Add(int value) { ThisBuffer.Append(value).Append(','); return this; }
-        IJArrayMain IJArrayMain.Add(decimal value) { ThisBuffer.Append(value).Append(','); return this; }
+        IJArrayMain IJArrayMain.Add(decimal value) { ThisBuffer.Append(value.ToString(CultureInfo.InvariantCulture)).Append(','); return this; }
         IJArrayMain IJArrayMain.Add<T>(T value) { return ArrayAdd(value); }
         IJArrayMain IJArrayMain.Add<T>(params T[] values) { return ArrayAdd(values); }
         IJArrayMain IJArrayMain.Add(DbDataReader dr) { ArrayAdd(dr); return this; }
@@ -709,8 +731,8 @@ namespace RalneLio.CE
         IJArrayChild IJArrayChild.Add(Guid value) { return ArrayAddString(value); }
         IJArrayChild IJArrayChild.Add(bool value) { return ArrayAdd(value); }
         IJArrayChild IJArrayChild.Add(int value) { ThisBuffer.Append(value).Append(','); return this; }
-        IJArrayChild IJArrayChild.Add(decimal value) { ThisBuffer.Append(value).Append(','); return this; }
-        IJArrayChild IJArrayChild.AddFormat(decimal value) { ThisBuffer.Append(value.ToString("0.##################")).Append(','); return this; }
+        IJArrayChild IJArrayChild.Add(decimal value) { ThisBuffer.Append(value.ToString(CultureInfo.InvariantCulture)).Append(','); return this; }
+        IJArrayChild IJArrayChild.AddFormat(decimal value) { ThisBuffer.Append(value.ToString("0.##################", CultureInfo.InvariantCulture)).Append(','); return this; }
         IJArrayChild IJArrayChild.Add<T>(T value) { return ArrayAdd(value); }
         IJArrayChild IJArrayChild.Add<T>(params T[] values) { return ArrayAdd(values); }
         IJArrayChild IJArrayChild.Add(DbDataReader dr) { ArrayAdd(dr); return this; }

@@ -141,11 +141,10 @@ namespace RalneLio.CE
                     item = jsonValue[i];
                     if (item < '#')
                     {
-                        if (item < 14)
+                        if (item < ' ')
                         {
                             // The control character is removed first, and its escape is inserted
-                            // at the same index. Codes below 14 that have no listed escape are
-                            // simply removed.
+                            // at the same index. Codes without a short escape become \u00XX.
                             jsonValue = jsonValue.Remove(i, 1);
                             if (item == '\n')
                             {
@@ -166,6 +165,10 @@ namespace RalneLio.CE
                             else if (item == '\b')
                             {
                                 jsonValue = jsonValue.Insert(i, "\\b");
+                            }
+                            else
+                            {
+                                jsonValue = jsonValue.Insert(i, "\\u" + ((int)item).ToString("x4"));
                             }
                         }
                         else if (item == '\"')

@@ -31,7 +31,7 @@ namespace RalneLio.CE
                         C = this.SearchTable[INDEX];
                         if (C == (int)'S' || C == (int)'s')
                         {
-                            if (this.SearchTable.Substring(INDEX, 6).ToUpper() == "SELECT")
+                            if (INDEX + 6 < this.SearchTable.Length && this.SearchTable.Substring(INDEX, 6).ToUpper() == "SELECT")
                             {
                                 C = this.SearchTable[INDEX + 6];
                                 if (C == (int)' ' || C == (int)'\t' || C == (int)'\r' || C == (int)'\n')

@@ -30,9 +30,9 @@ namespace RalneLio.CE
             get
             {
                 // 判断是否安装了SQLSERVER
-                var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server") as Microsoft.Win32.RegistryKey;
-                // 枚举SQLSERVER的实例
-                return regKey != null ? regKey.GetValue("InstalledInstances") as string[] : null;
+                using (var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server"))
+                    // 枚举SQLSERVER的实例
+                    return regKey != null ? regKey.GetValue("InstalledInstances") as string[] : null;
             }
         }
 
@@ -196,9 +196,9 @@ namespace RalneLio.CE
                 do
                 {
                     _onTransactionEnded = _onTransactionEndedOld;
-                    _onTransactionEnded = (TransactionEnded)Delegate.Combine(_onTransactionEnded, value);
+                    _onTransactionEndedOld = System.Threading.Interlocked.CompareExchange<TransactionEnded>(ref this.onTransactionEnded, (TransactionEnded)Delegate.Combine(_onTransactionEnded, value), _onTransactionEnded);
                 }
-                while ((object)(_onTransactionEndedOld = System.Threading.Interlocked.CompareExchange<TransactionEnded>(ref this.onTransactionEnded, _onTransactionEnded, _onTransactionEndedOld)) != (object)_onTransactionEnded);
+                while ((object)_onTransactionEndedOld != (object)_onTransactionEnded);
             }
             // Uses the same compare-and-swap retry loop as add, so a removal is never lost to a
             // concurrent change.
@@ -209,9 +209,9 @@ namespace RalneLio.CE
                 do
                 {
                     _onTransactionEnded = _onTransactionEndedOld;
-                    _onTransactionEnded = (TransactionEnded)Delegate.Remove(_onTransactionEnded, value);
+                    _onTransactionEndedOld = System.Threading.Interlocked.CompareExchange<TransactionEnded>(ref this.onTransactionEnded, (TransactionEnded)Delegate.Remove(_onTransactionEnded, value), _onTransactionEnded);
                 }
-                while ((object)(_onTransactionEndedOld = System.Threading.Interlocked.CompareExchange<TransactionEnded>(ref this.onTransactionEnded, _onTransactionEnded, _onTransactionEndedOld)) != (object)_onTransactionEnded);
+                while ((object)_onTransactionEndedOld != (object)_onTransactionEnded);
             }
         }
 
@@ -947,6 +947,7 @@ namespace RalneLio.CE
         /// <returns>新的事务</returns>
         public IDbTransaction CommitAndBegin()
         {
+            this.DataReaderClose();
             IsolationLevel il;
             if (this._dbTransaction != null)
             {
@@ -1031,11 +1032,12 @@ namespace RalneLio.CE
         #endregion
 
         /// <summary>
-        /// 刷新程序配置中的appSettings节
+        /// 刷新程序配置中的connectionStrings节，重新读取默认的连接字符串
         /// </summary>
         public static void ResetConnectionString()
         {
-            ConfigurationManager.RefreshSection("appSettings");
+            ConfigurationManager.RefreshSection("connectionStrings");
+            DefaultConnectionString = ConfigurationManager.ConnectionStrings[DefaultConnectionName] == null ? null : ConfigurationManager.ConnectionStrings[DefaultConnectionName].ConnectionString;
         }
 
         /// <summary>
@@ -1083,9 +1085,11 @@ namespace RalneLio.CE
                 {
                     // The timeout is added to the connection string, so a caller string that
                     // already sets Connection Timeout gets a second value.
-                    var tConn = new SqlConnection(((string)x) + ";Connection Timeout=" + timeout);
+                    SqlConnection tConn = null;
                     try
                     {
+                        // A malformed string throws from the constructor and is reported like a failed open.
+                        tConn = new SqlConnection(((string)x) + ";Connection Timeout=" + timeout);
                         tConn.Open();
                     }
                     catch (Exception exc)
@@ -1094,7 +1098,7 @@ namespace RalneLio.CE
                     }
                     finally
                     {
-                        tConn.Close();
+                        if (tConn != null) tConn.Close();
                     }
                     aResetEvent.Set();
                 });

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using RalneLio.CE.Result;
 using RalneLio.CE.Server.Internet.Node;
@@ -42,6 +44,30 @@ namespace RalneLio.CE.Tests.Library
             Assert.Empty(json["Receivable"]["Others"]);
             Assert.Equal("[12,30,0]", json["CustomerAmount"][0].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal("[1,\"a\",null]", JsonManager.NewArray.Add(1).Add("a").Add((string)null).End());
+        }
+
+        [Fact]
+        public void NumbersEnumsCharsBytesAndEmptyArraysGiveValidJsonUnderAnyCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var main = JsonManager.GetSuccess().Add("price", 28.5m).Add("rate", 0.25d)
+                    .Add("day", DayOfWeek.Monday).Add("mark", 'x').Add("raw", new byte[] { 1, 2, 3 });
+                main.NewObject("other").AddFormat("sum", 57.500m).End();
+                main.NewArray("carte").Add(1.5m).AddFormat(2.50m).Add(new int[0]).Add(new string[] { null, "a" }).End();
+                var json = JObject.Parse(main.End());
+
+                Assert.Equal(28.5m, (decimal)json["price"]);
+                Assert.Equal(57.5m, (decimal)json["other"]["sum"]);
+                Assert.Equal(0.25d, (double)json["rate"]);
+                Assert.Equal("Monday", (string)json["day"]);
+                Assert.Equal("x", (string)json["mark"]);
+                Assert.Equal(new byte[] { 1, 2, 3 }, Convert.FromBase64String((string)json["raw"]));
+                Assert.Equal("[1.5,2.5,null,\"a\"]", json["carte"].ToString(Newtonsoft.Json.Formatting.None));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -71,6 +71,18 @@ namespace RalneLio.CE.Tests.Library
         }
 
         [Fact]
+        public void AClientConnectsByHostName()
+        {
+            var client = new SocketClient("localhost", port) { Timeout = 5000 };
+            Socket socket;
+            Assert.True(accepted.TryTake(out socket, 5000));
+            client.Send("test:打印测试");
+            string title;
+            Assert.Equal("打印测试", new SocketClient(socket) { Timeout = 5000 }.Receive(out title));
+            client.Close();
+        }
+
+        [Fact]
         public void BadMarksAndOverlongFramesAreRefused()
         {
             Socket raw;

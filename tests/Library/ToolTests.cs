@@ -15,6 +15,10 @@ namespace RalneLio.CE.Tests.Library
         public void TestConnectReportsAFailureForASqlServerWhereNothingListens()
         {
             Assert.False(string.IsNullOrEmpty(SqlDbHelper.TestConnect("Data Source=127.0.0.1,1;Initial Catalog=log;User ID=sa;Password=secret", 2)));
+            // A malformed string is reported with its own reason, not as a timeout.
+            var malformed = SqlDbHelper.TestConnect("Data Source", 2);
+            Assert.False(string.IsNullOrEmpty(malformed));
+            Assert.DoesNotContain("连接超时", malformed);
         }
 
         [Fact]
@@ -91,7 +95,10 @@ namespace RalneLio.CE.Tests.Library
             try
             {
                 FileManager.XmlSerializerTo(path, new Printer { Host = "127.0.0.1:9100", Slips = new List<string> { "外卖单" } });
-                var read = FileManager.XmlSerializerBy<Printer>(path);
+                Printer read;
+                // Another reader may hold the file open for reading.
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    read = FileManager.XmlSerializerBy<Printer>(path);
                 Assert.Equal("127.0.0.1:9100", read.Host);
                 Assert.Equal(new[] { "外卖单" }, read.Slips);
             }

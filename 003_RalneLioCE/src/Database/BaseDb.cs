@@ -220,6 +220,7 @@ namespace RalneLio.CE.Database
         }
         public DbDataReader ExecuteReader(string commandText, CommandBehavior behavior)
         {
+            DataReaderEnd();
             Command.CommandText = commandText;
             return ExecuteReader(behavior);
         }
@@ -230,6 +231,7 @@ namespace RalneLio.CE.Database
         /// </summary>
         public DbDataReader ExecuteReader(CommandBehavior behavior)
         {
+            DataReaderEnd();
             return LastDataReader = Command.ExecuteReader(behavior);
         }
         public DataTable ExecuteDataTable(string commandText)

@@ -214,10 +214,16 @@ namespace RalneLio.CE.Network
         }
         public SocketClient(EndPoint endPoint)
         {
-            CurrentSocket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            // A host name gives a DnsEndPoint of no address family: a dual-mode socket connects to
+            // the host's addresses.
+            var dnsEndPoint = endPoint as DnsEndPoint;
+            CurrentSocket = dnsEndPoint != null ? new Socket(SocketType.Stream, ProtocolType.Tcp) : new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
-                CurrentSocket.Connect(endPoint);
+                if (dnsEndPoint != null)
+                    CurrentSocket.Connect(dnsEndPoint.Host, dnsEndPoint.Port);
+                else
+                    CurrentSocket.Connect(endPoint);
             }
             catch
             {
