@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using RalneLio.CE.Server;
 using RalneLio.CE.Server.Internet.City;
+using RalneLio.CE.Server.Schedule;
 using Xunit;
 
 namespace RalneLio.CE.Tests
@@ -16,6 +18,8 @@ namespace RalneLio.CE.Tests
         public void WithoutPosTheReportModuleIsDisabled()
         {
             TestHosts.AuthorizeAndStart();
+            // No handler is attached yet.
+            Assert.False(CloudReportService.Start());
             var fails = new BlockingCollection<Exception>();
             Func<Exception, bool> handler = e => { fails.Add(e); return true; };
             CloudReportService.StartFail += handler;
@@ -47,6 +51,19 @@ namespace RalneLio.CE.Tests
                 TestHosts.Until(() => CloudReportService.State == null);
             }
             finally { CloudReportService.StartFail -= handler; }
+        }
+
+        [Fact]
+        public void ARunDueInMoreThan25DaysIsScheduledAndTheEarlierOnesStillRun()
+        {
+            var ran = new BlockingCollection<string>();
+            WaitCallback later = o => ran.Add("later");
+            var adding = new Thread(() => ScheduleManager.Add(DateTime.Now.AddDays(30), later));
+            adding.Start();
+            Assert.True(adding.Join(5000));
+            ScheduleManager.Add(DateTime.Now.AddMilliseconds(200), o => ran.Add("soon"));
+            Assert.Equal("soon", TestHosts.Wait(ran, r => true));
+            Assert.True(ScheduleManager.Remove(later));
         }
     }
 }

@@ -91,6 +91,8 @@ namespace RalneLio.CE.Tests
             Assert.Equal("report:disabled", events[1]);
             Assert.True(online.UpdateStartedBeforeReport);
             Assert.Equal("update:" + UpdateService.PackageDirectory + UpdateService.Version + "_9.0.0.0\\", events[3]);
+            // Once every service has started, start-up counts as done.
+            TestHosts.Until(() => InternetManager.State == true);
         }
 
         static string Dishes

@@ -74,6 +74,8 @@ namespace RalneLio.CE.Tests
             var wrong = CenterCaller.account.login("demo", "wrong");
             Assert.True(wrong.IsFail);
             Assert.Equal("账号或密码错误", wrong.Message);
+            // A password is sent as typed, '&' included.
+            Assert.True(CenterCaller.account.login("demo", "demo123&").IsFail);
 
             // An account without any admin restaurant: the authorize window offers none.
             var clerk = CenterCaller.account.login("clerk", "clerk123");
@@ -147,6 +149,19 @@ namespace RalneLio.CE.Tests
             TestHosts.Until(() => { try { PrinterManager.Add(new Server.Print.PrintTaskTest(marker)); return true; } catch (NullReferenceException) { return false; } });
             TestHosts.Wait(printer.Slips, slip => slip == marker);
             PrinterManager.StateChange -= shown;
+        }
+
+        [Fact]
+        public void AStartEndedByExitBeforeItRunsDoesNothing()
+        {
+            TestHosts.AuthorizeAndStart();
+            Init.Exit();
+
+            Init.Start(Messager);
+            Init.Exit();
+            // The start's work item must end quietly: an exception there would end the process.
+            Thread.Sleep(1000);
+            Assert.Equal(Init.State.Succeed, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
         }
 
         [Fact]

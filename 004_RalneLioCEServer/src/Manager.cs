@@ -170,7 +170,9 @@ namespace RalneLio.CE.Server
 
             private static void Start(object oMessager)
             {
-                var sign = Sign.Value;
+                // Exit or Reset before this work item ran has ended the start.
+                var sign = Sign;
+                if (sign == null) return;
                 var messager = (Action<State, object, Exception>)oMessager;
                 try
                 {

@@ -42,8 +42,9 @@ namespace RalneLio.CE.Server
 								PrinterManager.MyPrinter.Host = Setting.Printer;
 							}
 						}
-						catch
+						catch (Exception e)
 						{
+							LogHelper.Exception("打印服务-打印机设置无效", e, Setting.Printer, null);
 						}
 					}
 				}
@@ -59,6 +60,7 @@ namespace RalneLio.CE.Server
 			{
 				return;
 			}
+			PrinterHandler printer;
 			lock (PrinterManager.MyLock)
 			{
 				if (PrinterManager.MyPrinter != null)
@@ -71,11 +73,11 @@ namespace RalneLio.CE.Server
 				});
 				// Setting.Printer must be "host:port"; a missing port or one that is not a number
 				// throws here while MyLock is held.
-				PrinterManager.MyPrinter = new PrinterHandler(PrinterType.ESC_POS, p[0], int.Parse(p[1]), 180000);
+				printer = PrinterManager.MyPrinter = new PrinterHandler(PrinterType.ESC_POS, p[0], int.Parse(p[1]), 180000);
 			}
-			// Handlers are attached outside the lock, so a Close in between can dispose the
-			// handler before it starts.
-			PrinterManager.MyPrinter.StateChange += delegate(PrinterState state)
+			// Handlers are attached outside the lock to the handler made here; a Close in between
+			// disposes it, and its worker then stops after its first connect attempt.
+			printer.StateChange += delegate(PrinterState state)
 			{
 				if (PrinterManager.StateChange != null)
 				{
@@ -88,7 +90,7 @@ namespace RalneLio.CE.Server
 					}
 				}
 			};
-			PrinterManager.MyPrinter.ErrorTimeoutAfter += delegate
+			printer.ErrorTimeoutAfter += delegate
 			{
 				if (PrinterManager.ErrorTimeout != null)
 				{
@@ -101,7 +103,7 @@ namespace RalneLio.CE.Server
 					}
 				}
 			};
-			PrinterManager.MyPrinter.Start();
+			printer.Start();
 		}
 		public static void Close()
 		{

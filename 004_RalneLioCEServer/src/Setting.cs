@@ -195,22 +195,26 @@ namespace RalneLio.CE.Server
             /// </summary>
             public static void Update(Dictionary<string, Dictionary<string, string>> arg)
             {
-                List<KeyValuePair<PropertyInfo, object>> nextValues;
-                Check(arg, out nextValues);
-                // Only an empty group list skips the write. A group whose every key was removed
-                // still counts and is passed to bll.Update and UpdatedEvent.
-                if (arg.Count > 0)
+                // One update at a time, so change detection, storage and properties stay together.
+                lock (ThisLock)
                 {
-                    SettingBLL bll = new SettingBLL();
-                    bll.Update(arg);
-                    // Properties are set only after storage succeeds, so a failed write leaves
-                    // memory as it was.
-                    foreach (var item in nextValues)
+                    List<KeyValuePair<PropertyInfo, object>> nextValues;
+                    Check(arg, out nextValues);
+                    // Only an empty group list skips the write. A group whose every key was removed
+                    // still counts and is passed to bll.Update and UpdatedEvent.
+                    if (arg.Count > 0)
                     {
-                        item.Key.SetValue(null, item.Value, null);
-                    }
+                        SettingBLL bll = new SettingBLL();
+                        bll.Update(arg);
+                        // Properties are set only after storage succeeds, so a failed write leaves
+                        // memory as it was.
+                        foreach (var item in nextValues)
+                        {
+                            item.Key.SetValue(null, item.Value, null);
+                        }
 
-                    Updated(arg);
+                        Updated(arg);
+                    }
                 }
             }
 

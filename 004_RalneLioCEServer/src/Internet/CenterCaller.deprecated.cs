@@ -7,8 +7,8 @@ namespace RalneLio.CE.Server.Internet
     {
         public static r_wx_authorize wx_authorize(string account, string password)
         {
-            // Parameters are concatenated without URL escaping.
-            return Caller.Request<r_wx_authorize>("/1/wx/authorize.json", "account=" + account + "&password=" + password);
+            // The credentials are URL-escaped.
+            return Caller.Request<r_wx_authorize>("/1/wx/authorize.json", "account=" + System.Uri.EscapeDataString(account) + "&password=" + System.Uri.EscapeDataString(password));
         }
 
         public static r_restaurant_expire restaurant_expire(long r_id, string r_key)

@@ -51,9 +51,12 @@ namespace RalneLio.CE.Server.Internet
                     MethodManager.Action(ConnectionChanged, true);
 
                     //绑定打印机状态
+                    // A start tried again after a failure attaches each handler only once.
+                    PrinterManager.StateChange -= NR.Manager.ByPrintState;
                     PrinterManager.StateChange += NR.Manager.ByPrintState;
                     // Printer events are attached before PrinterManager.Start so the first state
                     // changes are not missed.
+                    PrinterManager.ErrorTimeout -= NR.Manager.ByPrintErrorTimeout;
                     PrinterManager.ErrorTimeout += NR.Manager.ByPrintErrorTimeout;
 
                     //初始化更新管理
@@ -64,6 +67,7 @@ namespace RalneLio.CE.Server.Internet
 
                     //启动打印服务
                     PrinterManager.Start();
+                    lock (Lock) State = true;
                 }
                 catch (Exception e)
                 {

@@ -40,12 +40,11 @@ namespace RalneLio.CE.Server.Internet
             }
 
             /// <summary>
-            /// Credentials are concatenated without escaping, so an account or password containing
-            /// &amp; or = changes the parameters sent.
+            /// Credentials are escaped, so an account or password may hold &amp;, = or +.
             /// </summary>
             public static CenterCaller.account.login_result login(string account, string password)
             {
-                return Caller.Request<login_result>("/1.2/account/login.json", "account=" + account + "&password=" + password);
+                return Caller.Request<login_result>("/1.2/account/login.json", "account=" + Uri.EscapeDataString(account) + "&password=" + Uri.EscapeDataString(password));
             }
         }
     }

@@ -11,6 +11,7 @@ namespace RalneLio.CE.Server.Print
 	{
 		public PrintTaskTakeout(takeout_valid takeout)
 		{
+			this.Id = takeout.id;
 			bool isBring = takeout.address == null;
 			string bill;
 			string time;

@@ -70,19 +70,22 @@ namespace RalneLio.CE.Server.Print
 						try
 						{
 							bool connected = false;
-							// The callback sets connected first, so a later timeout can tell a
-							// printer that accepted the connection (Fail) from one that never
-							// answered (None).
+							// The callback sets connected once the connection is made, so a later
+							// timeout can tell a printer that accepted the connection (Fail) from
+							// one that never answered (None), and a refused one is Unconnected. A
+							// signal left by an earlier probe that timed out is cleared first.
+							this.StateEvent.Reset();
 							printerSocket.BeginConnect(this.TargetEndPoint, new AsyncCallback((IAsyncResult ar) =>
 							{
-								connected = true;
 								try
 								{
+									printerSocket.EndConnect(ar);
+									connected = true;
 									this.State = this.Printer.GetState(printerSocket);
 								}
 								catch
 								{
-									this.State = PrinterState.Fail;
+									this.State = connected ? PrinterState.Fail : PrinterState.Unconnected;
 								}
 								finally
 								{
@@ -365,7 +368,14 @@ namespace RalneLio.CE.Server.Print
 				if (this._CheckInterval != value)
 				{
 					this._CheckInterval = value;
-					this.WorkEvent.Set();
+					// The worker that waits on the event may have ended and released it.
+					try
+					{
+						this.WorkEvent.Set();
+					}
+					catch (ObjectDisposedException)
+					{
+					}
 				}
 			}
 		}
@@ -482,13 +492,19 @@ namespace RalneLio.CE.Server.Print
 			get
 			{
 				// Ping is tried first so an unreachable host gives None without waiting for a TCP
-				// timeout.
-				if (this.PingSender.Send(this.HostName).Status != IPStatus.Success)
+				// timeout; a host name that cannot be resolved for now is None as well.
+				try
 				{
-					this.State = PrinterState.None;
-					return false;
+					if (this.PingSender.Send(this.HostName).Status == IPStatus.Success)
+					{
+						return true;
+					}
 				}
-				return true;
+				catch (PingException)
+				{
+				}
+				this.State = PrinterState.None;
+				return false;
 			}
 		}
 		public void Dispose()

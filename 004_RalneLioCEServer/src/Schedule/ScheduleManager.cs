@@ -31,6 +31,11 @@ namespace RalneLio.CE.Server.Schedule
 				ScheduleManager.Lock.EnterUpgradeableReadLock();
 				try
 				{
+					// The wait that fired, if any, is released before another is registered.
+					if (ScheduleManager.WaitHandler != null)
+					{
+						ScheduleManager.WaitHandler.Unregister(null);
+					}
 					while (ScheduleManager.Tasks.Count != 0)
 					{
 						KeyValuePair<DateTime, WaitCallback> t = ScheduleManager.Tasks[0];
@@ -53,8 +58,14 @@ namespace RalneLio.CE.Server.Schedule
 						try
 						{
 							// Waits until the head entry is due, or until ResetEvent signals that
-							// an earlier entry was added first.
-							ScheduleManager.WaitHandler = ThreadPool.RegisterWaitForSingleObject(ScheduleManager.ResetEvent, new WaitOrTimerCallback(ScheduleManager.Run), null, t.Key - DateTime.Now, true);
+							// an earlier entry was added first. A wait is at most int.MaxValue ms
+							// (about 24.8 days); after it Run registers the rest.
+							TimeSpan due = t.Key - DateTime.Now;
+							if (due.TotalMilliseconds > int.MaxValue)
+							{
+								due = TimeSpan.FromMilliseconds(int.MaxValue);
+							}
+							ScheduleManager.WaitHandler = ThreadPool.RegisterWaitForSingleObject(ScheduleManager.ResetEvent, new WaitOrTimerCallback(ScheduleManager.Run), null, due, true);
 							return;
 						}
 						catch (ArgumentOutOfRangeException)

@@ -29,7 +29,7 @@ namespace RalneLio.CE.Server.Internet.City
             // null exception so listeners can tell this case from a real failure.
             if (Setting.Pos.Type == Setting.Pos.PosType.None)
             {
-                StartFail(null);
+                MethodManager.Func(StartFail, null, true);
                 return false;
             }
 
@@ -213,7 +213,8 @@ namespace RalneLio.CE.Server.Internet.City
             {
                 LogHelper.Exception("上传报表失败了", e);
                 // On failure the same date is retried after two minutes; AccountingDate is not
-                // advanced.
+                // advanced, and the current day's data is built again.
+                LastUpdated = default(DateTime);
                 NextTime = DateTime.Now.AddSeconds(120);
                 MethodManager.Action(ExecuteFail, AccountingDate, e, NextTime);
             }

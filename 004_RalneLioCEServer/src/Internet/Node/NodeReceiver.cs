@@ -213,7 +213,10 @@ namespace RalneLio.CE.Server.Internet.Node
                 var takeout = JsonManager.Deserialize<takeout_valid>(content.ToString());
                 PrinterManager.Add(new PrintTaskTakeout(takeout));
             }
-            catch { }
+            catch (Exception e)
+            {
+                LogHelper.Exception("节点信息接收-外卖单", e, content.ToString());
+            }
         }
         public static void booking_valid(object content)
         {
@@ -222,7 +225,10 @@ namespace RalneLio.CE.Server.Internet.Node
                 booking_valid booking = JsonManager.Deserialize<booking_valid>(content.ToString());
                 PrinterManager.Add(new PrintTaskBooking(booking));
             }
-            catch { }
+            catch (Exception e)
+            {
+                LogHelper.Exception("节点信息接收-预订单", e, content.ToString());
+            }
         }
         public static void eating_batch_valid(object content)
         {
@@ -231,7 +237,10 @@ namespace RalneLio.CE.Server.Internet.Node
                 eating_batch_valid eating = JsonManager.Deserialize<eating_batch_valid>(content.ToString());
                 PrinterManager.Add(new PrintTaskEatingBatch(eating));
             }
-            catch { }
+            catch (Exception e)
+            {
+                LogHelper.Exception("节点信息接收-堂食单", e, content.ToString());
+            }
         }
         public static void pay_success(object content)
         {
@@ -240,7 +249,10 @@ namespace RalneLio.CE.Server.Internet.Node
                 pay_success ps = JsonManager.Deserialize<pay_success>(content.ToString());
                 PrinterManager.Add(new PrintTaskPaid(ps));
             }
-            catch { }
+            catch (Exception e)
+            {
+                LogHelper.Exception("节点信息接收-收款单", e, content.ToString());
+            }
         }
         public static void test(object content)
         {

@@ -72,10 +72,10 @@ inner join TCF_TS as m2 on m1.cTSID=m2.cTSID inner join TCF_SS as m4 on m4.cssid
 inner join TCF_BS as m5 on m5.cbsid=m4.cbsid inner join TCB_Item as m6 on m6.citemID=m1.citemID
 inner join TCB_ItemClass as m7 on m7.citemClasID=m6.citemClasID inner join TCB_ItemClass as m8 on m8.citemClasID=m7.cPitemClasId
 WHERE m2.dtCreate>=@DTb and m2.dtCreate<@DTe AND m2.iComeBackFlg=0 and m1.cProfMode='赠'
---4.0------------------------找零,4.1中的现金支付方式使用，现金支付=现金-找零
-SELECT isnull(sum(Tt.mGiveChange),0)as 'zling' FROM TCF_TS_PW AS ttp,TCF_TS AS Tt,view_interface_DBI_PayWay AS Ty,TCF_TS AS ts
-WHERE ttp.iDelFlg = 0 AND Tt.cTSID=ttp.cTSID AND Tt.iComeBackFlg=0 AND ts.cTsid = tt.cTSID AND Tt.dtCreate >= @DTb AND Tt.dtCreate<@DTe
-AND ttp.cPayWayID=Ty.cPayWayID --and Ty.cName='押金' 
+--4.0------------------------找零,4.1中的现金支付方式使用，现金支付=现金-找零（每张账单的找零只计一次）
+SELECT isnull(sum(Tt.mGiveChange),0)as 'zling' FROM TCF_TS AS Tt
+WHERE Tt.iComeBackFlg=0 AND Tt.dtCreate >= @DTb AND Tt.dtCreate<@DTe
+AND EXISTS (SELECT 1 FROM TCF_TS_PW AS ttp,view_interface_DBI_PayWay AS Ty WHERE ttp.iDelFlg = 0 AND ttp.cTSID=Tt.cTSID AND ttp.cPayWayID=Ty.cPayWayID) --and Ty.cName='押金' 
 --GROUP BY ttp.cPayWayID,ttp.cPayWayName,Ty.iPayWayType ,iIncomeFlg,iIncomeFlg
 --4.1------------------------支付
 SELECT ttp.cPayWayName AS 结算方式,
@@ -102,11 +102,11 @@ select d,h,sum(pNum) as pNum from (SELECT DAY(MAX(tt.dtCreate)) AS D ,DATENAME(h
 FROM tcf_tsbs tsbs,tcf_bs bs, TCF_TS tt
 WHERE tsbs.cBSID = bs.cBSID
 AND tt.cTSID = tsbs.cTSID and
-tt.dtCreate>=@DTb and tt.dtCreate<@DTe
+tt.dtCreate>=@DTb and tt.dtCreate<@DTe and tt.iComeBackFlg=0
 GROUP BY tt.dtCreate)a
 group by h,d
 --6-----------------------订单量
-select count(ctsid) as num from TCF_TS WHERE dtCreate>=@DTb and dtCreate<@DTe ";
+select count(ctsid) as num from TCF_TS WHERE dtCreate>=@DTb and dtCreate<@DTe AND iComeBackFlg=0 ";
         #endregion
 	}
 }
