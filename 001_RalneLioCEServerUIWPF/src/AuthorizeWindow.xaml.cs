@@ -127,17 +127,25 @@ namespace RalneLio.CE.Server.UI.WPF
                 MessageBox.Show("对不起，连接失败\r\n原因：连接超时，请确认服务器地址和端口(如果服务器修改了默认端口)是否正确。");
                 return;
             }
+            if (connectE != null)
+            {
+                MessageBox.Show("对不起，连接失败\r\n原因：" + connectE.Message);
+                return;
+            }
 
             Dictionary<string, string> dic = new Dictionary<string, string>();//key:name,value:filename
 
-            var command = connect.CreateCommand();
-            // The four system databases are excluded so only user databases are listed by name and
-            // file.
-            command.CommandText = "SELECT [name],[filename] FROM sysdatabases WHERE [name] NOT IN ('master','tempdb','model','msdb')";
-            var reader = command.ExecuteReader();
-            while (reader.Read())
+            using (connect)
+            using (var command = connect.CreateCommand())
             {
-                dic.Add(reader[0].ToString(), reader[1].ToString());
+                // The four system databases are excluded so only user databases are listed by name
+                // and file.
+                command.CommandText = "SELECT [name],[filename] FROM sysdatabases WHERE [name] NOT IN ('master','tempdb','model','msdb')";
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        dic.Add(reader[0].ToString(), reader[1].ToString());
+                    }
             }
             foreach (var item in dic)
             {

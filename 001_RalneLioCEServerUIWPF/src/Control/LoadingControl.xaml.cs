@@ -134,12 +134,13 @@ namespace RalneLio.CE.Server.UI.WPF.Control
 
         public void End()
         {
-            // Nothing is done if the overlay is already hidden.
-            if (this.IsVisible)
-                if (this.CheckAccess()) //2012-07-23 原因是EnforceCheckThread未开启!
+            // Nothing is done if the overlay is already hidden. IsVisible is read on the control's
+            // own thread, so End may be called from any thread.
+            this.InvokeCheck(() => //2012-07-23 原因是EnforceCheckThread未开启!
+            {
+                if (this.IsVisible)
                     _End();
-                else
-                    this.Invoke(_End);
+            });
         }
 
 
