@@ -161,6 +161,7 @@ namespace RalneLio.CE.Tests
             Init.Exit();
             // The start's work item must end quietly: an exception there would end the process.
             Thread.Sleep(1000);
+            while (states.Count > 0) states.Take();
             Assert.Equal(Init.State.Succeed, StartUntil(Init.State.NotConfig, Init.State.Succeed, Init.State.Fail));
         }
 
