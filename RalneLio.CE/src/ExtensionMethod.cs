@@ -222,7 +222,7 @@ namespace RalneLio.CE
                     // A first character above '9' is treated as an enum member name. Anything
                     // else, including a leading '-', is parsed as a number of the enum's
                     // underlying type.
-                    if (source[0] > 57)
+                    if (source[0] > '9')
                     {
                         try
                         {

@@ -766,7 +766,7 @@ namespace RalneLio.CE
         #region 静态字段
 
         /// <summary>
-        /// These constants are not referenced anywhere in the shown code.
+        /// Not used by the builder.
         /// </summary>
         const string elementLinkValue = "\":";
         const string elementLinkObject = "\":\"";

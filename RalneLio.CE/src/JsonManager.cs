@@ -293,7 +293,7 @@ namespace RalneLio.CE
         /// </summary>
         string End();
         /// <summary>
-        /// 在JSON匕首添加 对象 类型的 节点
+        /// 在JSON末尾添加 对象 类型的 节点
         /// </summary>
         IJObjectChild NewObject(string key);
     }

@@ -29,18 +29,18 @@ namespace RalneLio.CE
                     for (Int32 INDEX = 0, C; INDEX < SearchTable.Length; INDEX++)
                     {
                         C = this.SearchTable[INDEX];
-                        if (C == (int)'S' || C == (int)'s')
+                        if (C == 'S' || C == 's')
                         {
                             if (INDEX + 6 < this.SearchTable.Length && this.SearchTable.Substring(INDEX, 6).ToUpper() == "SELECT")
                             {
                                 C = this.SearchTable[INDEX + 6];
-                                if (C == (int)' ' || C == (int)'\t' || C == (int)'\r' || C == (int)'\n')
+                                if (C == ' ' || C == '\t' || C == '\r' || C == '\n')
                                 {
                                     return true;
                                 }
                             }
                         }
-                        else if (C == (int)' ' || C == (int)'\t' || C == (int)'\r' || C == (int)'\n')
+                        else if (C == ' ' || C == '\t' || C == '\r' || C == '\n')
                         {
                             continue;
                         }
@@ -63,7 +63,7 @@ namespace RalneLio.CE
                 {
                     if (this.RowCount > 0L)
                     {
-                        this.PageCount = (int)Math.Ceiling((decimal)RowCount / (decimal)value);
+                        this.PageCount = (int)Math.Ceiling((decimal)RowCount / value);
                     }
                 }
                 else
@@ -94,7 +94,7 @@ namespace RalneLio.CE
                 {
                     if (this.PageSize > 0)
                     {
-                        this.PageCount = (int)Math.Ceiling((decimal)value / (decimal)PageSize);
+                        this.PageCount = (int)Math.Ceiling((decimal)value / PageSize);
                     }
                 }
                 else
@@ -117,7 +117,7 @@ namespace RalneLio.CE
             db.CommandReset(CommandType.Text);
 
             Object RowCountAny = db.ExecuteScalar("SELECT COUNT(*) FROM " + this.SearchTableSafe
-                + ((SearchWhere == null || SearchWhere.Trim().Length == 0) ? String.Empty : (" WHERE " + SearchWhere.ToString())));
+                + ((SearchWhere == null || SearchWhere.Trim().Length == 0) ? String.Empty : (" WHERE " + SearchWhere)));
             this.RowCount = RowCountAny == null ? 0L : System.Convert.ToInt64(RowCountAny);
             this.IsComputeTotal = true;
 

@@ -365,7 +365,7 @@ namespace RalneLio.CE.Database
         {
             AutoResetEvent resetEvent = new AutoResetEvent(false);
             Exception connectException = null;
-            Thread threadV1 = new Thread((o) =>
+            Thread connectThread = new Thread((o) =>
             {
                 try
                 {
@@ -380,8 +380,8 @@ namespace RalneLio.CE.Database
                     resetEvent.Set();
                 }
             });
-            threadV1.IsBackground = true;
-            threadV1.Start();
+            connectThread.IsBackground = true;
+            connectThread.Start();
             if (resetEvent.WaitOne((connectionTimeout * 1000) + 500))
             {
                 return connectException;
@@ -392,7 +392,7 @@ namespace RalneLio.CE.Database
                     ((Thread)x).Abort();
                 }
                 catch { }
-            }, threadV1);
+            }, connectThread);
             return new Exception("连接超时，请确认服务器地址和端口(如果服务器修改了默认端口时)是否正确。");
         }
 

@@ -111,7 +111,7 @@ namespace RalneLio.CE.Network
                         }
                         catch (SocketException se)
                         {
-                            if (se.ErrorCode == 10048)
+                            if (se.ErrorCode == (int)SocketError.AddressAlreadyInUse)
                             {
                                 if (!isTry)
                                 {
@@ -405,7 +405,7 @@ namespace RalneLio.CE.Network
             }
             catch (SocketException e)
             {
-                if (e.ErrorCode == 10060)
+                if (e.ErrorCode == (int)SocketError.TimedOut)
                 {
                     CurrentSocket.Blocking = true;
                     throw new SocketTimeoutException("接收数据超时了(超时时间:" + CurrentSocket.ReceiveTimeout + "毫秒,信息:" + e.Message + ")", e);
@@ -474,7 +474,7 @@ namespace RalneLio.CE.Network
             }
             catch (SocketException e)
             {
-                if (e.ErrorCode == 10060)
+                if (e.ErrorCode == (int)SocketError.TimedOut)
                 {
                     CurrentSocket.Blocking = true;
                     throw new SocketTimeoutException("发送数据超时了(超时时间:" + CurrentSocket.SendTimeout + "毫秒,信息:" + e.Message + ")", e);

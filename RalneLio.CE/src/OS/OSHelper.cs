@@ -146,8 +146,7 @@ namespace RalneLio.CE.OS
             cryptoStream.FlushFinalBlock();
 
             buffer = encryptedStream.ToArray();
-            String encryptedString = Convert.ToBase64String(buffer);
-            return encryptedString;
+            return Convert.ToBase64String(buffer);
 
         }
 
@@ -195,8 +194,7 @@ namespace RalneLio.CE.OS
 
             data = clearStream.GetBuffer();
 
-            String clearText = Encoding.UTF8.GetString(data, 0, (int)clearStream.Length);
-            return clearText;
+            return Encoding.UTF8.GetString(data, 0, (int)clearStream.Length);
         }
 
         /// <summary>
