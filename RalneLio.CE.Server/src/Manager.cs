@@ -129,7 +129,7 @@ namespace RalneLio.CE.Server
                         // A refusal takes the exception path, so the new database file is deleted.
                         if (authorize.IsFail)
                         {
-                            throw new CeException((R)authorize);
+                            throw new CeException(authorize);
                         }
 
                         messager("正在保存配置...");

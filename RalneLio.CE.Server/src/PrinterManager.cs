@@ -67,10 +67,7 @@ namespace RalneLio.CE.Server
 				{
 					return;
 				}
-				string[] p = Setting.Printer.Split(new char[]
-				{
-					':'
-				});
+				string[] p = Setting.Printer.Split(':');
 				// Setting.Printer must be "host:port"; a missing port or one that is not a number
 				// throws here while MyLock is held.
 				printer = PrinterManager.MyPrinter = new PrinterHandler(PrinterType.ESC_POS, p[0], int.Parse(p[1]), 180000);

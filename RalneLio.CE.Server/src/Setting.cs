@@ -75,7 +75,6 @@ namespace RalneLio.CE.Server
         public static class Manager
         {
             static Dictionary<string, Dictionary<string, PropertyInfo>> ThisReflection = new Dictionary<string, Dictionary<string, PropertyInfo>>();
-            private static AutoResetEvent UpdateHandler;
 
             /// <summary>
             /// Builds the lookup once. Nested types with no public properties, such as the enums
@@ -351,7 +350,7 @@ namespace RalneLio.CE.Server
                                             if (!convertedValue.Equals(source))
                                             {
                                                 //需要修改的值
-                                                convertedValues.Add(new KeyValuePair<PropertyInfo, object>(pinfo, item.Value.To(type)));
+                                                convertedValues.Add(new KeyValuePair<PropertyInfo, object>(pinfo, convertedValue));
                                                 continue;
                                             }
                                         }

@@ -71,14 +71,14 @@ namespace RalneLio.CE.Server.Internet
         {
             // Parse failures are wrapped with host, path, parameter and raw reply; a valid reply
             // with a non-success code throws CeException instead.
-            var reslut = Request(intefacePath, parameter);
+            var result = Request(intefacePath, parameter);
             RCode r;
             string error;
             try
-            { r = ResultAnalyze(reslut, out error); }
+            { r = ResultAnalyze(result, out error); }
             catch (Exception e)
             {
-                throw new ApiResultAnalyzeException(Host, intefacePath, parameter, reslut, e);
+                throw new ApiResultAnalyzeException(Host, intefacePath, parameter, result, e);
             }
             if (r != RCode.Success) throw new CeException(r, error);
         }

@@ -63,7 +63,7 @@ namespace RalneLio.CE.Server.Print
             }
             catch (SocketException e)
             {
-                if (e.ErrorCode == 10060)
+                if (e.ErrorCode == (int)SocketError.TimedOut)
                 {
                     Console.WriteLine("--------------超时操作--------------");
                     return PrinterState.Timeout;
@@ -98,7 +98,7 @@ namespace RalneLio.CE.Server.Print
             }
             catch (SocketException e)
             {
-                if (e.ErrorCode == 10060)
+                if (e.ErrorCode == (int)SocketError.TimedOut)
                 {
                     Console.WriteLine("--------------超时操作--------------");
                     return PrinterState.Timeout;
@@ -118,12 +118,9 @@ namespace RalneLio.CE.Server.Print
         }
         static EscposPrinter()
         {
-            char c = '\u001b';
-            EscposPrinter.ESC = c.ToString();
-            char c2 = '\u001c';
-            EscposPrinter.FS = c2.ToString();
-            char c3 = '\u001d';
-            EscposPrinter.GS = c3.ToString();
+            EscposPrinter.ESC = '\u001b'.ToString();
+            EscposPrinter.FS = '\u001c'.ToString();
+            EscposPrinter.GS = '\u001d'.ToString();
             EscposPrinter.DLE = '\u0010'.ToString();
             EscposPrinter.GET_STATE = new byte[]
 			{

@@ -48,7 +48,7 @@ namespace RalneLio.CE.Server.Print
 				content.AppendLine("备注：" + takeout.remark);
 			}
 			// ESC a 1 sets centered alignment for the closing lines.
-			content.AppendLine().Append(p.SetFontBold(false)).Append(p.SetAlign()).Append('\u001B').Append('a').Append('\u0001').AppendLine("欢迎您再次光临！").AppendLine("电话：" + Setting.Phone).AppendLine("餐厅地址：" + Setting.Address).AppendLine();
+			content.AppendLine().Append(p.SetFontBold(false)).Append(p.SetAlign()).Append(EscposPrinter.SET_ALIGN_MIDDLE).AppendLine("欢迎您再次光临！").AppendLine("电话：" + Setting.Phone).AppendLine("餐厅地址：" + Setting.Address).AppendLine();
 			this.Content = content.ToString();
 		}
 		public long Id

@@ -101,7 +101,7 @@ namespace RalneLio.CE.Server.Print
 							// Three seconds are allowed for both connecting and the state query.
 							if (!this.StateEvent.WaitOne(3000))
 							{
-								this.State = ((connected ? PrinterState.Fail : PrinterState.None));
+								this.State = connected ? PrinterState.Fail : PrinterState.None;
 							}
 						}
 						finally
@@ -175,10 +175,7 @@ namespace RalneLio.CE.Server.Print
 			{
 				try
 				{
-					string[] s = value.Split(new char[]
-					{
-						':'
-					});
+					string[] s = value.Split(':');
 					int i = int.Parse(s[1]);
 					this.TargetEndPoint = RalneLio.CE.Network.SocketClient.GetEndPoint(s[0], i);
 					this.HostName = s[0];
@@ -308,7 +305,7 @@ namespace RalneLio.CE.Server.Print
 							}
 						}
 					}
-					else if (this._State != PrinterState.Normal || (this.CheckInterval > -1 && this.Timed.AddMilliseconds((double)this.CheckInterval) < DateTime.Now))
+					else if (this._State != PrinterState.Normal || (this.CheckInterval > -1 && this.Timed.AddMilliseconds(this.CheckInterval) < DateTime.Now))
 					{
 						lock (this.PrinterLock)
 						{
@@ -394,7 +391,7 @@ namespace RalneLio.CE.Server.Print
 			}
 			// Retries every 1.5 seconds until ErrorTimeout runs out, raises ErrorTimeoutAfter
 			// once, then retries every 3 seconds until connected or disabled.
-			DateTime errorTimeoutTime = DateTime.Now.AddMilliseconds((double)this.ErrorTimeout);
+			DateTime errorTimeoutTime = DateTime.Now.AddMilliseconds(this.ErrorTimeout);
 			do
 			{
 				socket = this.TryConnecting();
@@ -456,8 +453,7 @@ namespace RalneLio.CE.Server.Print
 			}
 			catch (SocketException ex)
 			{
-				// 10060 is the WinSock connection timeout error.
-				this._State = ((ex.ErrorCode == 10060) ? PrinterState.Timeout : PrinterState.Fail);
+				this._State = ((ex.ErrorCode == (int)SocketError.TimedOut) ? PrinterState.Timeout : PrinterState.Fail);
 			}
 			catch
 			{
@@ -477,7 +473,7 @@ namespace RalneLio.CE.Server.Print
 			}
 			catch (SocketException ex)
 			{
-				this.State = ((ex.ErrorCode == 10060) ? PrinterState.Timeout : PrinterState.Unconnected);
+				this.State = ((ex.ErrorCode == (int)SocketError.TimedOut) ? PrinterState.Timeout : PrinterState.Unconnected);
 			}
 			catch
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 
 namespace RalneLio.CE.Server.Schedule
@@ -91,7 +90,7 @@ namespace RalneLio.CE.Server.Schedule
 			try
 			{
 				// An empty list means no wait is registered, so Run is called to register one.
-				if (ScheduleManager.Tasks.Count<KeyValuePair<DateTime, WaitCallback>>() == 0)
+				if (ScheduleManager.Tasks.Count == 0)
 				{
 					ScheduleManager.Tasks.Add(t);
 					ScheduleManager.Run(null, false);

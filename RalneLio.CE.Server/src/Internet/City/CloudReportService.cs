@@ -157,20 +157,20 @@ namespace RalneLio.CE.Server.Internet.City
                             .End();
                     jReceivable_Others.End();
                     jReceivable.End();
-                    var jRitchMoney = jMain.NewArray("Discount");
+                    var jDiscount = jMain.NewArray("Discount");
                     foreach (var item in data.Discount)
-                        jRitchMoney.NewObject()
+                        jDiscount.NewObject()
                             .Add("RT_Name", item.Key)
                             .AddFormat("RT_Sum", item.Value)
                             .End();
-                    jRitchMoney.End();
-                    var jReceiveRitchMoney = jMain.NewArray("PaidIn");
+                    jDiscount.End();
+                    var jPaidIn = jMain.NewArray("PaidIn");
                     foreach (var item in data.PaidIn)
-                        jReceiveRitchMoney.NewObject()
+                        jPaidIn.NewObject()
                             .Add("RT_Name", item.Key)
                             .AddFormat("RT_Sum", item.Value)
                             .End();
-                    jReceiveRitchMoney.End();
+                    jPaidIn.End();
                     var jOrder = jMain.NewArray("OrderAmount");
                     foreach (var item in data.OrderAmount)
                         jOrder.NewObject().Add("ROA_Name", item.Key).Add("ROA_Amount", item.Value).End();

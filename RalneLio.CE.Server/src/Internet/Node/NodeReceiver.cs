@@ -14,7 +14,7 @@ namespace RalneLio.CE.Server.Internet.Node
         {
             static object MyLock = new object();
             static SocketReceiver Receiver;
-            static EndPoint TragetHost;
+            static EndPoint TargetHost;
             static Manager()
             {
                 Host = Setting.PushHost;
@@ -30,7 +30,7 @@ namespace RalneLio.CE.Server.Internet.Node
             {
                 lock (MyLock)
                 {
-                    if (Receiver != null && Receiver.Eanbled)
+                    if (Receiver != null && Receiver.Enabled)
                         return;
                     Receiver = new SocketReceiver();
                 }
@@ -65,18 +65,18 @@ namespace RalneLio.CE.Server.Internet.Node
             {
                 get
                 {
-                    return TragetHost == null ? null : TragetHost.ToString();
+                    return TargetHost == null ? null : TargetHost.ToString();
                 }
                 set
                 {
                     if (string.IsNullOrEmpty(value))
                         return;
-                    if (TragetHost == null ||TragetHost.ToString()!=value)
+                    if (TargetHost == null ||TargetHost.ToString()!=value)
                     {
                         var args = value.Split(':');
                         if (args.Length != 2)
                             throw new CeException(RCode.Setting, "节点信息推送服务主机的格式错误");
-                        TragetHost = SocketClient.GetEndPoint(args[0], int.Parse(args[1]));
+                        TargetHost = SocketClient.GetEndPoint(args[0], int.Parse(args[1]));
                     }
                 }
             }
@@ -90,20 +90,20 @@ namespace RalneLio.CE.Server.Internet.Node
                 SocketClient Client;
                 public SocketReceiver()
                 {
-                    Eanbled = true;
+                    Enabled = true;
                     new Thread(Connecting) { IsBackground = true }.Start();
                 }
-                public bool Eanbled { get; private set; }
+                public bool Enabled { get; private set; }
                 public bool State { get { return Client != null; } }
                 public void Close()
                 {
-                    if (Eanbled)
+                    if (Enabled)
                     {
                         lock (this)
                         {
-                            if (Eanbled)
+                            if (Enabled)
                             {
-                                Eanbled = false;
+                                Enabled = false;
                                 if (Client != null)
                                 {
                                     Client.Close();
@@ -121,10 +121,10 @@ namespace RalneLio.CE.Server.Internet.Node
                     {
                         try
                         {
-                            var client = new SocketClient(TragetHost);
+                            var client = new SocketClient(TargetHost);
                             lock (this)
                             {
-                                if (Eanbled)
+                                if (Enabled)
                                 {
                                     Client = client;
                                     MethodManager.Action(StateChange, true);
@@ -137,7 +137,7 @@ namespace RalneLio.CE.Server.Internet.Node
                         catch { }
                         Thread.Sleep(4000);
                     }
-                    while (Eanbled);
+                    while (Enabled);
                     if (Client != null)
                         Connected();
                 }
@@ -157,7 +157,7 @@ namespace RalneLio.CE.Server.Internet.Node
                                 content = Client.Receive(out title);
                                 Client.SendAck();
                                 Received(title, content);
-                            } while (Eanbled);
+                            } while (Enabled);
                         }
                         else if (title == "disconnect")
                         {
@@ -176,7 +176,7 @@ namespace RalneLio.CE.Server.Internet.Node
                     catch (Exception e)
                     {
                         // A receiver closed on purpose (disconnect, printer error timeout) stays closed.
-                        if (!Eanbled) return;
+                        if (!Enabled) return;
                         Close();
                         Thread.Sleep(5000);
                         Disconnected(e);

@@ -98,10 +98,9 @@ namespace RalneLio.CE.Server.Internet.Update
                     
                     if (Directory.Exists(UpdateDirectory))
                         Directory.Delete(UpdateDirectory,true);
-                    string FolderName = UpdateDirectory;
                     using (ZipFile z = ZipFile.Read(zipPath))
                     {
-                        z.ExtractAll(FolderName);
+                        z.ExtractAll(UpdateDirectory);
                     }
                     string BackupFolderName = BackupDirectory +versionScope+ ".Backup\\";
                     if (Directory.Exists(BackupFolderName))

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlClient;
-using Internet = RalneLio.CE.Server.Internet.City;
+using RalneLio.CE.Server.Internet.City.Request;
 
 namespace RalneLio.CE.Server.Business.Pos.KeMaiTTYS.ReportGather
 {
@@ -15,7 +15,7 @@ namespace RalneLio.CE.Server.Business.Pos.KeMaiTTYS.ReportGather
         public DateTime CurrentDate { get { return DateTime.Today; } }
         public DateTime LastUpdated { get { using (Open) { return DAL.LastUpdated; } } }
 
-        public Internet.City.Request.report_finance_submit GetData(DateTime accountingDate)
+        public report_finance_submit GetData(DateTime accountingDate)
         {
             using (Open)
             {
@@ -28,8 +28,8 @@ namespace RalneLio.CE.Server.Business.Pos.KeMaiTTYS.ReportGather
                 string cBigCls_N = r["cBigCls_N"] as string;
                 // The key is chosen to differ from the first row's category, so the first row
                 // always opens a new group: empty string for a null category, null otherwise.
-                var kvp = new KeyValuePair<string, List<Internet.City.Request.report_finance_submit.carte>>(r["cBigCls_N"] is DBNull ? string.Empty : null, null);
-                Internet.City.Request.report_finance_submit result = new Internet.City.Request.report_finance_submit();
+                var kvp = new KeyValuePair<string, List<report_finance_submit.carte>>(r["cBigCls_N"] is DBNull ? string.Empty : null, null);
+                report_finance_submit result = new report_finance_submit();
                 result.R_ID = Setting.Id;
                 result.R_Key = Setting.Key;
                 result.RT_Date = accountingDate;
@@ -42,10 +42,10 @@ namespace RalneLio.CE.Server.Business.Pos.KeMaiTTYS.ReportGather
                     // would split one category into several groups.
                     if (cBigCls_N != kvp.Key)
                     {
-                        kvp = new KeyValuePair<string, List<Internet.City.Request.report_finance_submit.carte>>(cBigCls_N, new List<Internet.City.Request.report_finance_submit.carte>());
+                        kvp = new KeyValuePair<string, List<report_finance_submit.carte>>(cBigCls_N, new List<report_finance_submit.carte>());
                         result.Receivable.Sales.Add(kvp);
                     }
-                    kvp.Value.Add(new Internet.City.Request.report_finance_submit.carte { Name = r["cFood_N"] as string, Amount = (decimal)r["nQty"], Sum = (decimal)r["nAmt"], Type = (int)r["eSuitFlag"] });
+                    kvp.Value.Add(new report_finance_submit.carte { Name = r["cFood_N"] as string, Amount = (decimal)r["nQty"], Sum = (decimal)r["nAmt"], Type = (int)r["eSuitFlag"] });
                 } while (r.Read());
 
                 //支付明细

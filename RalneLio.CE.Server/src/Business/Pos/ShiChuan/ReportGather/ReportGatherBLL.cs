@@ -69,7 +69,7 @@ namespace RalneLio.CE.Server.Business.Pos.ShiChuan.ReportGather
 				if (val != 0) result.Discount.Add(new KeyValuePair<string, decimal>("去零", val));//1
 				val = Convert.ToDecimal(reader["dsamount"]);
 				if (val != 0) result.Discount.Add(new KeyValuePair<string, decimal>("折扣", val));//2
-				val = Convert.ToDecimal((decimal)reader["zsam"]);
+				val = Convert.ToDecimal(reader["zsam"]);
 				if (val != 0) result.Discount.Add(new KeyValuePair<string, decimal>("赠送", val));//3
 
 
