@@ -40,9 +40,6 @@ namespace RalneLio.CE.Server.UI.WPF
         /// </summary>
         public Result.Api.City.r_restaurant_info restaurant_info;
 
-        string dbProvider = "System_Data_SqlClient";
-        string dbConnectionString;
-
         #endregion
 
         #region Constructors
@@ -77,7 +74,7 @@ namespace RalneLio.CE.Server.UI.WPF
 
         #endregion
 
-        #region Fucntions
+        #region Functions
 
         void DatabaseInitialise(object o)
         {
@@ -97,7 +94,7 @@ namespace RalneLio.CE.Server.UI.WPF
         void TestConnect()
         {
             // The instance list is read but not used further in this method.
-            var sss = SqlDbHelper.LocalSqlServerInstances;
+            var instances = SqlDbHelper.LocalSqlServerInstances;
 
             Exception connectE = null;//当连接异常时取到异常信息
             var resetEvent = new AutoResetEvent(false);

@@ -1,5 +1,4 @@
 using System;
-using DateTime = System.DateTime;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -123,7 +122,7 @@ namespace RalneLio.CE.Server.UI.WPF.Control
                     messageLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                     messageLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
 
-                    ((this.Content as Grid)).Children.Add(messageLabel);
+                    (this.Content as Grid).Children.Add(messageLabel);
                 }
 
                 // The leading line breaks push the text below the spinner, which is centred in the
