@@ -1,4 +1,4 @@
-// Stand-in for an ESC/POS network printer (a device: a plain stand-in), over TCP. It answers the
+// Stand-in for an ESC/POS network printer (a plain stand-in), over TCP. It answers the
 // status query 16,4,4 with 18 (ready) and prints on its console each slip it receives, up to the
 // cut command 29,86,66,0. With Answering off it keeps accepting connections but drops what it
 // gets and answers nothing, as a printer that stopped answering.

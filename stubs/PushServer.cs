@@ -1,4 +1,4 @@
-// Stand-in for the push server (it commands other machines: a plain stand-in). It speaks the
+// Stand-in for the push server (a plain stand-in). It speaks the
 // framed protocol of RalneLio.CE.Network.SocketClient: it reads "_pos_connect:{r_id, onlineToken}",
 // answers "pos_connected:" for a token the node stand-in issued for that restaurant, else
 // "disconnect:" with a failure result, and then sends each message it is given and reads the ack.

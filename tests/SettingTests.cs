@@ -9,7 +9,7 @@ using Xunit;
 namespace RalneLio.CE.Tests
 {
     /// <summary>
-    /// The settings job on a copy of the template database, through Setting.Manager as the program uses it.
+    /// Settings on a copy of the template database, through Setting.Manager as the program uses it.
     /// </summary>
     public class SettingTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace RalneLio.CE.Tests
 {
     /// <summary>
-    /// The auto update job through UpdateService.Get, against the update stand-in.
+    /// Auto update through UpdateService.Get, against the update stand-in.
     /// </summary>
     public class UpdateTests : UpdateService.IGetMessager
     {
