@@ -45,8 +45,8 @@ namespace RalneLio.CE.Server.Print
 				}
 				// A state set in the last two seconds is reused, so frequent reads do not open a
 				// socket each time.
-				DateTime t2 = DateTime.Now.AddSeconds(-2.0);
-				if (this.Timed > t2)
+				DateTime freshSince = DateTime.Now.AddSeconds(-2.0);
+				if (this.Timed > freshSince)
 				{
 					return this._State;
 				}
@@ -60,7 +60,7 @@ namespace RalneLio.CE.Server.Print
 				{
 					// Checked again inside the lock because another thread may have refreshed the
 					// state while this one waited.
-					if (this.Timed > t2)
+					if (this.Timed > freshSince)
 					{
 						return this._State;
 					}

@@ -523,9 +523,9 @@ namespace RalneLio.CE.Network
 
         public static EndPoint GetEndPoint(String HostOrAddress, Int32 port)
         {
-            int cc = HostOrAddress.IndexOf(':');
-            if (cc > 0)
-                HostOrAddress = HostOrAddress.Substring(0, cc);
+            int colonIndex = HostOrAddress.IndexOf(':');
+            if (colonIndex > 0)
+                HostOrAddress = HostOrAddress.Substring(0, colonIndex);
 
             IPAddress ipAddress;
             if (HostOrAddress[HostOrAddress.Length - 1] < ':' && IPAddress.TryParse(HostOrAddress, out ipAddress))

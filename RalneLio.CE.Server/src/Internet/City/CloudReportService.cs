@@ -138,11 +138,11 @@ namespace RalneLio.CE.Server.Internet.City
                         var j = jReceivable_Sales.NewObject();
                         j.Add("RCT_Name", item.Key);
                         var array = j.NewArray("Carte");
-                        foreach (var item1 in item.Value)
-                            array.NewArray().Add(item1.Name)
-                                .Add(item1.Amount)
-                                .AddFormat(item1.Sum)
-                                .Add(item1.Type)
+                        foreach (var carte in item.Value)
+                            array.NewArray().Add(carte.Name)
+                                .Add(carte.Amount)
+                                .AddFormat(carte.Sum)
+                                .Add(carte.Type)
                                 .End();
                         array.End();
                         j.End();
